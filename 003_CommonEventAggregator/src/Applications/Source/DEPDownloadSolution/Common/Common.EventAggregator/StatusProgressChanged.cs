@@ -1,0 +1,8 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Common.EventAggregator
+{
+    public class StatusProgressChanged : CompositePresentationEvent<StatusProgressEventArg>
+    {
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using Connection.CombiBTaskInterfaces;
+
+namespace Connection.CombiB30Tasks
+{
+    public class GetSilentAlarmTask : CombiBTask<bool>
+    {
+        public GetSilentAlarmTask()
+        {
+            FunctionNumber = "K";
+            TaskOperation = TaskOperation.Get;
+            TaskState = TaskState.NotReceived;
+        }
+
+        public override List<byte> GetCompleteFrameWithoutCrc()
+        {
+            var frame = new List<byte>();
+            frame.Add(Encoding.ASCII.GetBytes(Convert.ToChar((int) TaskOperation).ToString())[0]);
+            frame.Add(Encoding.ASCII.GetBytes("B")[0]);
+            frame.Add(Encoding.ASCII.GetBytes(FunctionNumber)[0]);
+
+            return frame;
+        }
+
+        public override void AnalyzeCompleteFrame(List<byte> frame)
+        {
+            TaskState = TaskState.Received;
+            if (frame.Count == 9 && frame[6] == Encoding.ASCII.GetBytes(FunctionNumber)[0])
+            {
+                TaskResult = Result.Ok;
+                try
+                {
+                    if (int.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 1).ToArray())) == 0)
+                    {
+                        ResultValue = false;
+                    }
+                    else if (int.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 1).ToArray())) == 2)
+                    {
+                        ResultValue = true;
+                    }
+                    else
+                    {
+                        TaskResult = Result.Error;
+                    }
+                }
+                catch (Exception)
+                {
+                    TaskResult = Result.Error;
+                }
+            }
+            else
+            {
+                TaskResult = Result.Error;
+            }
+        }
+    }
+}

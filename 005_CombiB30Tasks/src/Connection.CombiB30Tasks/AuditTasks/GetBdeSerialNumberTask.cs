@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Connection.CombiBTaskInterfaces;
+namespace Connection.CombiB30Tasks.AuditTasks
+{
+    public class GetBdeSerialNumberTask:CombiBTask<string>
+    {
+        public GetBdeSerialNumberTask():base()
+        {
+            FunctionNumber = "Q";
+            TaskOperation = TaskOperation.Read;
+            TaskState = TaskState.UnderConstruction;
+        }
+        public override List<byte> GetCompleteFrameWithoutCrc()
+        {
+            var tempTaskList = new List<byte>()
+                { 
+                    Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0], 
+                    Encoding.ASCII.GetBytes("B")[0], 
+                    Encoding.ASCII.GetBytes(FunctionNumber)[0], 
+                };
+            return tempTaskList;
+        }
+
+        public override void AnalyzeCompleteFrame(List<byte> frame)
+        {
+            TaskState = TaskState.TaskCompleted;
+            if (frame.Count == 20 && frame[6] == Encoding.ASCII.GetBytes(FunctionNumber)[0])
+            {
+                TaskResult = Result.Successful;
+                var tempList = frame.GetRange(7, 12);
+                if (tempList.All(f => f == 0x46))
+                {
+                   //nothing to do
+                }
+                else
+                {
+                    try
+                    {
+                        string tempResult = Encoding.ASCII.GetString(frame.GetRange(7, 12).ToArray());
+                        ResultValue = tempResult;
+
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+            else
+            {
+                TaskResult = Result.Timeout;
+            }
+
+        }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using Connection.CombiBTaskInterfaces;
+namespace Connection.CombiB30Tasks.AuditTasks
+{
+    public class GetOpeningCounterTask:CombiBTask<int>
+    {
+        public GetOpeningCounterTask():base()
+        {
+            FunctionNumber = "M";
+            TaskOperation = TaskOperation.Read;
+            TaskState = TaskState.UnderConstruction;
+        }
+        public override List<byte> GetCompleteFrameWithoutCrc()
+        {
+            var tempTaskList = new List<byte>()
+                { 
+                    Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0], 
+                    Encoding.ASCII.GetBytes("B")[0], 
+                    Encoding.ASCII.GetBytes(FunctionNumber)[0], 
+                };
+            return tempTaskList;
+        }
+
+        public override void AnalyzeCompleteFrame(List<byte> frame)
+        {
+            TaskState = TaskState.TaskCompleted;
+            if (frame.Count == 16 && frame[6] == Encoding.ASCII.GetBytes(FunctionNumber)[0])
+            {
+                TaskResult = Result.Successful;
+                var tempList = frame.GetRange(7, 8);
+                if (tempList.All(f => f == 0x46))
+                {
+                    //nothing to do
+                }
+                else
+                {
+                    try
+                    {
+                        ResultValue = Int32.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 8).ToArray()),
+                            NumberStyles.HexNumber);
+                    }
+                    catch (Exception)
+                    {
+                        TaskResult = Result.Timeout;
+                    }
+                }
+            }
+            else 
+            {
+                TaskResult = Result.Timeout;
+            }
+
+        }
+    }
+}

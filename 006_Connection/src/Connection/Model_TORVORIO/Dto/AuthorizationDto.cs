@@ -1,0 +1,10 @@
+namespace Connection.Dto
+{
+    public class AuthorizationDto
+    {
+        public bool ManagerCanAdjustDualCode { get; set; }
+        public bool ManagerCanChangeTimeDelay { get; set; }
+        public bool ManagerIsAvailable { get; set; }
+
+    }
+}

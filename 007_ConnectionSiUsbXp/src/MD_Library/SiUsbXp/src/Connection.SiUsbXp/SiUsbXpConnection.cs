@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO.Ports;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Connection.CombiBTaskInterfaces;
+using Connection.Dto;
+using Connection.Interfaces;
+using Core.ApiInterfaces;
+using Symelor.Safelock.Globalization;
+using Microsoft.Practices.Prism.ViewModel;
+
+// ReSharper disable PossibleNullReferenceException
+
+namespace Connection.SiUsbXp
+{
+    public class SiUsbXpConnection : NotificationObject, IConnection, IExecutionConnection, IDataErrorInfo
+    {
+        private Task _executingTask;
+        private const int WaitBeforReading = 10;
+        private const int SendTimeoutInMiliseconds = 1500; //WaitForMeasureTimout+ 100ms
+        private string _masterPin;
+        private string _viewSerialNumber;
+
+        private static ManualResetEvent _taskManualResetEvent = new ManualResetEvent(true);
+        private readonly BlockingCollection<CombiBTasksDto> _combiBTasksDtos = new BlockingCollection<CombiBTasksDto>();
+
+        private IntPtr _cyHandle { get; set; }
+        public string UsbSerialNumber { get; set; }
+
+        public string ViewSerialNumber
+        {
+            get { return UsbSerialNumber.ToUpper(); }
+        }
+
+        public string UsbProductName { get; set; }
+
+        public string MasterPin
+        {
+            get { return _masterPin; }
+            set
+            {
+                _masterPin = value;
+                RaisePropertyChanged(() => MasterPin);
+            }
+        }
+
+        public string Error
+        {
+            get { return null; }
+        }
+
+        public string this[string name]
+        {
+            get
+            {
+                string result = null;
+                switch (name)
+                {
+                    case "MasterPin":
+
+                        if (MasterPin != null)
+                        {
+                            if (MasterPin.ToString(CultureInfo.InvariantCulture).Count() > 8)
+                            {
+                                result = TranslationManager.Translate("MasterPinToLongValidationMessage");
+                            }
+                            else if (MasterPin.ToString(CultureInfo.InvariantCulture).Count() > 1 && MasterPin.ToString(CultureInfo.InvariantCulture).Substring(0, 2) != "00")
+                            {
+                                result = TranslationManager.Translate("MasterPinUserIdValidationMessage");
+                            }
+                        }  
+                        break;
+                }
+
+                return result;
+            }
+        }
+
+        public void Add(CombiBTasksDto combiBTasksDto)
+        {
+            combiBTasksDto.WaitingTask = new Task<string>(() => "Finish");
+            combiBTasksDto.Result = Result.PollingFinish;
+            _combiBTasksDtos.Add(combiBTasksDto);
+
+            if (_executingTask == null)
+            {
+                Execute();
+            }
+            else if (_taskManualResetEvent.WaitOne(0) == false)
+            {
+                _taskManualResetEvent.Set();
+            }
+        }
+
+        private void Execute()
+        {
+            _executingTask = Task.Factory.StartNew(() => { ExecuteTasks(); });
+        }
+
+        private void ExecuteTasks()
+        {
+            try
+            {
+                // will finish when adding complete and queue is empty
+                while (!_combiBTasksDtos.IsCompleted)
+                {
+                    CombiBTasksDto combiBTasksDto = null;
+                    try
+                    {
+                        _combiBTasksDtos.TryTake(out combiBTasksDto, 20);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        break;
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        break;
+                    }
+
+                    if (combiBTasksDto != null && combiBTasksDto.CancellationToken.IsCancellationRequested == false)
+                    {
+                        _cyHandle = OpenConnection();
+
+                        for (int i = 0; i < combiBTasksDto.Tasks.Count; i++)
+                        {
+                            var task = combiBTasksDto.Tasks[i];
+                            var frame = BuildFrame(task);
+                            var cancellationTokenSouruce = new CancellationTokenSource();
+                            var cancellationToken = cancellationTokenSouruce.Token;
+
+                            var countOfTasks = i;
+
+                            // measure an wait measure timout + 100ms
+                            var responseTask = Task.Factory.StartNew(() =>
+                            {
+                                var data = Send(_cyHandle, frame, cancellationToken);
+                                if (cancellationToken.IsCancellationRequested == false)
+                                {
+                                    var allRecievedBytes = data.ToList();
+                                    task.AnalyzeCompleteFrame(allRecievedBytes);
+
+                                    if (combiBTasksDto.CalculateProgressSteps)
+                                    {
+                                        combiBTasksDto.ProgressChangedEventHandler(this, new ProgressChangedEventArgs(
+                                            (100 / combiBTasksDto.Tasks.Count * (countOfTasks + 1)), ""));
+                                    }
+                                }
+                            }, cancellationTokenSouruce.Token);
+
+                            responseTask.Wait(SendTimeoutInMiliseconds);
+                            if (responseTask.Status != TaskStatus.RanToCompletion)
+                            {
+                                cancellationTokenSouruce.Cancel();
+                                task.TaskResult = Result.InterruptBySafelock;
+                            }
+                        }
+
+                        combiBTasksDto.Result = Result.TaskSucceed;
+                        CloseConnection();
+                        combiBTasksDto.WaitingTask.Start();
+                    }
+                    else if (combiBTasksDto != null)
+                    {
+                        combiBTasksDto.Result = Result.TaskCanceled;
+                        combiBTasksDto.WaitingTask.Start();
+                    }
+
+                    _taskManualResetEvent.Reset();
+                    _taskManualResetEvent.WaitOne();
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+            }
+        }
+
+        private void CloseConnection()
+        {
+            SiUSBXp.SI_STATUS = SiUSBXp.SI_Close(_cyHandle);
+        }
+
+        private void SetSiUsbXpTimeouts()
+        {
+            uint readTimeout = SendTimeoutInMiliseconds;
+            uint writeTimeout = SendTimeoutInMiliseconds;
+            var result = SiUSBXp.SI_SetTimeouts(readTimeout, writeTimeout);
+        }
+
+        private IntPtr OpenConnection()
+        {
+            SetSiUsbXpTimeouts();
+
+            var index = GetCurrentDeviceNumber();
+            IntPtr cyHandle = new IntPtr();
+            SiUSBXp.SI_STATUS = SiUSBXp.SI_Open(index, ref cyHandle);
+            uint baudrate = 19200;
+            var result = SiUSBXp.SI_SetBaudRate(cyHandle, baudrate);
+            ushort lineControl = 0x800 | 1;
+            var resultPar = SiUSBXp.SI_SetLineControl(cyHandle, lineControl);
+
+            return cyHandle;
+        }
+
+        private uint GetCurrentDeviceNumber()
+        {
+            uint numOfDevices = 0;
+
+            var ret = SiUSBXp.SI_GetNumDevices(ref numOfDevices);
+
+            uint currentIndex = 0;
+            for (uint index = 0; index < numOfDevices; index++)
+            {
+                var productString = new StringBuilder(SiUSBXp.SI_MAX_DEVICE_STRLEN);
+
+                if (SiUSBXp.SI_GetProductString(index, productString, 0) == SiUSBXp.ReturnCode.SI_SUCCESS &&
+                    UsbSerialNumber == productString.ToString())
+                {
+                    currentIndex = index;
+                }
+            }
+            return currentIndex;
+        }
+        private byte[] Send(IntPtr cyHandle, List<byte> frame, CancellationToken cancellationToken)
+        {
+            uint numBytesWritten = 0;
+            var writeStatus = SiUSBXp.SI_Write(cyHandle, frame.ToArray(), (uint)frame.Count(), ref numBytesWritten,
+                                              IntPtr.Zero);
+
+            uint numBytesAvailable = 0;
+            do
+            {
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return null;
+                }
+
+                Thread.Sleep(WaitBeforReading);
+                uint queueStatus = 0;
+                var checkStatus = SiUSBXp.SI_CheckRXQueue(cyHandle, ref numBytesAvailable, ref queueStatus);
+            } while (numBytesAvailable < 6);
+
+            var byteVal = new byte[1024];
+            uint numBytesRead = 0;
+            uint bytesToRead = Math.Min(numBytesAvailable, (uint)byteVal.Length);
+            int res = SiUSBXp.SI_Read(cyHandle, byteVal, bytesToRead, ref numBytesRead, IntPtr.Zero);
+
+            var returnValue = new byte[Math.Min(numBytesRead, (uint)byteVal.Length)];
+            Array.Copy(byteVal, returnValue, returnValue.Length);
+
+            return returnValue;
+        }
+
+        private List<byte> BuildFrame(ICombiBTask task)
+        {
+            var frame = new List<byte>();
+            frame.Add(Encoding.ASCII.GetBytes("$")[0]);
+            var frameWithoutCrc = new List<byte>();
+            frameWithoutCrc.AddRange(task.GetCompleteFrameWithoutCrc());
+            var crc16 = Crc16.CalculateCrc(frameWithoutCrc);
+            frame.AddRange(crc16);
+            frame.AddRange(frameWithoutCrc);
+            frame.Add(13);
+
+            return frame;
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+
+namespace Core.ApiInterfaces
+{
+    /// <summary>
+    /// Contains the audit events. Index starts with "1".
+    /// </summary>
+    public enum AuditEvent
+    {
+        Opened = 1,
+        Closed,
+        CodeWrong,
+        IdWrong,
+        CodeOk,
+        CodeOkOvStart,
+        CodeOkSilentAlarm,
+        DualCodeFirstOk,
+        DualCodeSecondOk,
+        ConfirmationWindowExpired,
+        ConfirmationWindowStart,
+        TimeDelayAbort,
+        ConfirmationWindowAbort,
+        BlockingPeriod1,
+        BlockingPeriod2,
+        BlockingPeriod4,
+        BlockingPeriod8,
+        BlockingPeriod16,
+        CodeChanged,
+        ShelveP0,
+        PcCommunicationP1,
+        MasterChangedTimeDelay,
+        MasterCreatedUserP3,
+        MasterActivatedOrDeactivatedUserP4,
+        MasterDeletedUserP5,
+        CodeStateRequestedP6,
+        AhkNeutralizedP9,
+        SilentAlarmEnabled,
+        SilentAlarmDisabled,
+        DualCodeEnabled,
+        DualCodeDisabled,
+        AuditOutput,
+        IdMismatch,
+        RemoteLockEnabled,
+        RemoteLockDisabled,
+        UaActivated,
+        ExternalPowerAvailable,
+        ExternalPowerNotAvailable,
+        UnderVoltage,
+        BatteryRemoved,
+        AhkSet,
+        BdeChanged,
+        OpenedByKey,
+        ManagerChangedTimeDelay,
+        ManagerReleasesDualCode,
+        ManagerLocksDualCode,
+        TimeWasChangedOrSet,
+        ManagerCreatedUserP3,
+        ManagerActivatedOrDeactivatedUserP4,
+        ManagerDeletedUserP5,
+        ManagerReadsUserStatus,
+        MasterChangedPermission,
+        P_CodeWrong,
+        P_CodeOK,
+        PcCommunicationP1ByKey,
+        Error=200
+    }
+}

@@ -1,0 +1,9 @@
+namespace Core.ApiInterfaces
+{
+    public enum AuditFileFormat
+    {
+        Xml,
+        Txt,
+        Encrypted
+    }
+}

@@ -1,0 +1,8 @@
+namespace Core.ApiInterfaces
+{
+    public enum DeviceType
+    {
+        Lock = 'B',
+        InputUnit = 'A'
+    }
+}

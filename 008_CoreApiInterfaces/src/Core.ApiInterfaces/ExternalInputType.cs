@@ -1,0 +1,11 @@
+namespace Core.ApiInterfaces
+{
+    public enum ExternalInputType
+    {
+        Inactive = '0',
+        RemoteControl = '1',
+        RemoteTimeDelay = '2',
+        RemoteOverride = '4',
+        DuressByOmission = '8',
+    }
+}

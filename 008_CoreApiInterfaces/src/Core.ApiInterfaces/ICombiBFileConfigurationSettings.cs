@@ -1,0 +1,7 @@
+namespace Core.ApiInterfaces
+{
+    public interface ICombiBFileConfigurationSettings
+    {
+        bool IsFactoryModeEnabled { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Core.ApiInterfaces
+{
+    public enum UserCodeState
+    {
+        Active = 'I',
+        Disabled = 'J',
+        Deleted = 'K'
+    }
+}

@@ -1,0 +1,9 @@
+namespace Core.ApiInterfaces
+{
+    public enum LockState
+    {
+        Open,
+        Closed,
+        OpenedWithKey
+    }
+}
