@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Connection.CombiBTaskInterfaces;
+using Core.ApiInterfaces;
 
 namespace Connection.CombiB30Tasks
 {

@@ -62,6 +62,7 @@ namespace Core.ApiInterfaces
         P_CodeWrong,
         P_CodeOK,
         PcCommunicationP1ByKey,
-        Error=200
+        Error=200,
+        CoreTask_EVENT_LOG_MESSAGE = Error
     }
 }

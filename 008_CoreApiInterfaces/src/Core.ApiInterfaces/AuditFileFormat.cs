@@ -4,6 +4,9 @@ namespace Core.ApiInterfaces
     {
         Xml,
         Txt,
-        Encrypted
+        Encrypted,
+        EncryptedFile = Encrypted,
+        CryptedFormat = Encrypted,
+        TextFile = Txt
     }
 }

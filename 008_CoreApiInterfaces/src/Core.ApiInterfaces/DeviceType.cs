@@ -3,6 +3,10 @@ namespace Core.ApiInterfaces
     public enum DeviceType
     {
         Lock = 'B',
-        InputUnit = 'A'
+        InputUnit = 'A',
+        CombiB30 = Lock,
+        Bv30 = Lock,
+        CB50 = 'C',
+        CB70 = 'D'
     }
 }

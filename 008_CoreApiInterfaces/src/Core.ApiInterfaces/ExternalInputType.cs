@@ -7,5 +7,6 @@ namespace Core.ApiInterfaces
         RemoteTimeDelay = '2',
         RemoteOverride = '4',
         DuressByOmission = '8',
+        Exit = 'F', // 0x46, returned from lock
     }
 }

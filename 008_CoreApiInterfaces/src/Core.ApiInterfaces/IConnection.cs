@@ -1,3 +1,5 @@
+using Connection.Dto;
+
 namespace Core.ApiInterfaces
 {
     public interface IConnection
@@ -8,5 +10,7 @@ namespace Core.ApiInterfaces
         string MasterPin { get; set; }
 
         string this[string name] { get; }
+
+        void Add(CombiBTasksDto combiBTasksDto);
     }
 }

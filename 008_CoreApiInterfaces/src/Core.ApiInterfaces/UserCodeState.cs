@@ -4,6 +4,10 @@ namespace Core.ApiInterfaces
     {
         Active = 'I',
         Disabled = 'J',
-        Deleted = 'K'
+        Deleted = 'K',
+        Delete = Deleted,
+        UNRESERVED = Deleted,
+        RESERVED = Active,
+        DISABLED = Disabled
     }
 }

@@ -4,6 +4,8 @@ namespace Core.ApiInterfaces
     {
         Open,
         Closed,
-        OpenedWithKey
+        OpenedWithKey,
+        WaitingForDualCode,
+        RemainingAttempts
     }
 }

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Xml.Serialization;
 using Core.ApiInterfaces;
-using Symelor.Fendeza.Globalization;
+using Symelor.Safelock.Globalization;
 using Microsoft.Practices.Prism.ViewModel;
 
 namespace Core.Settings.Dto

@@ -2,7 +2,7 @@ using System.Windows;
 using Common.UIServiceInterfaces;
 using Core.ApiInterfaces;
 using Microsoft.Practices.Prism.ViewModel;
-using Kaba.Safelock.Globalization;
+using Symelor.Safelock.Globalization;
 
 namespace Module.CB30Standard.ViewModels
 {

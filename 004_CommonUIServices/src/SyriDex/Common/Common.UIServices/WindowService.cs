@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Threading;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Common.Controls;
 using Common.UIServiceInterfaces;
 using Common.UserInterface;

@@ -21,7 +21,7 @@ using Connection.Dto;
 
 using Symelor.Safelock.Globalization;
 
-using Microsoft.Practices.Unity;
+using Unity;
 
 using IExecutionConnection = Connection.Interfaces.IExecutionConnection;
   

@@ -4,7 +4,7 @@ using Module.CB30Standard.ViewModels;
 using Module.CB30Standard.Views;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Linq;
 

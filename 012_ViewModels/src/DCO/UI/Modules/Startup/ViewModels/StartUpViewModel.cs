@@ -10,7 +10,7 @@ namespace Module.StartUp.ViewModels
 
     using Core.ApiInterfaces;
 
-    using Kaba.Safelock.Globalization;
+    using Symelor.Safelock.Globalization;
 
     using Microsoft.Practices.Prism;
     using Microsoft.Practices.Prism.Commands;

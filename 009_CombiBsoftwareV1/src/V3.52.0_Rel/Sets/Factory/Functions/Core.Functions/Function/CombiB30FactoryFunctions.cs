@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using Connection.CombiB30Tasks.AuditTasks;
 using System.Xml.Linq;
 using System.IO;

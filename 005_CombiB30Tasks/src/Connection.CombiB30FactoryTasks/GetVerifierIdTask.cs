@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Connection.CombiB30Tasks;
+using Connection.CombiBTaskInterfaces;
+
+namespace Connection.CombiB30FactoryTasks
+{
+    public class GetVerifierIdTask : CombiBTask<int>
+    {
+        private readonly byte _destination;
+        public GetVerifierIdTask(byte destination) : base()
+        {
+            _destination = destination;
+            FunctionNumber = "V";
+            TaskOperation = TaskOperation.Read;
+            TaskState = TaskState.UnderConstruction;
+        }
+        public override List<byte> GetCompleteFrameWithoutCrc()
+        {
+            var tempTaskList = new List<byte>()
+                {
+                    Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0],
+                    _destination,
+                    Encoding.ASCII.GetBytes(FunctionNumber)[0],
+                };
+            return tempTaskList;
+        }
+
+        public override void AnalyzeCompleteFrame(List<byte> frame)
+        {
+            TaskState = TaskState.TaskCompleted;
+            if (frame.Count == 10 && frame[6] == Encoding.ASCII.GetBytes(FunctionNumber)[0])
+            {
+                TaskResult = Result.Successful;
+                var tempList = frame.GetRange(7, 2);
+                if (tempList.All(f => f == 0x46))
+                {
+                    //nothing to do
+                }
+                else
+                {
+                    try
+                    {
+                        ResultValue = Int32.Parse(Encoding.ASCII.GetString(tempList.ToArray()));
+                    }
+                    catch (Exception)
+                    {
+                        TaskResult = Result.Timeout;
+                    }
+                }
+            }
+            else
+            {
+                TaskResult = Result.Timeout;
+            }
+        }
+    }
+}

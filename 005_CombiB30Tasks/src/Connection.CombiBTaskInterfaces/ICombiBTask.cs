@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Connection.CombiBTaskInterfaces
+{
+    public interface ICombiBTask
+    {
+        List<byte> GetCompleteFrameWithoutCrc();
+
+        void AnalyzeCompleteFrame(List<byte> frame);
+
+        Result TaskResult { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Connection.CombiBTaskInterfaces
+{
+    public enum TaskState
+    {
+        NotReceived,
+        Received,
+        UnderConstruction,
+        TaskCompleted
+    }
+}

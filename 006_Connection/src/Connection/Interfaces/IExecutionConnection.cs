@@ -1,0 +1,9 @@
+using Connection.Dto;
+
+namespace Connection.Interfaces
+{
+    public interface IExecutionConnection
+    {
+        void Add(CombiBTasksDto combiBTasksDto);
+    }
+}

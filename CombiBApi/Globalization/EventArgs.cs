@@ -1,0 +1,14 @@
+using System;
+
+namespace Symelor.Safelock.Globalization
+{
+    public class EventArgs<T> : EventArgs
+    {
+        public EventArgs(T value)
+        {
+            Value = value;
+        }
+
+        public T Value { get; private set; }
+    }
+}
