@@ -173,7 +173,7 @@ namespace Connection.SiUsbXp
                     }
 
                     _taskManualResetEvent.Reset();
-                    _taskManualResetEvent.WaitOne();
+                    if (_combiBTasksDtos.Count == 0) _taskManualResetEvent.WaitOne();
                 }
             }
             catch (Exception ex)

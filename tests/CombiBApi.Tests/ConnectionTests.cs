@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Core.ApiInterfaces;
+using Symelor.Safelock.Globalization;
+using Xunit;
+
+namespace CombiBApi.Tests
+{
+    /// <summary>
+    /// The jobs that talk to the lock, through the real Connections and SiUsbXpConnection and the
+    /// stand-in for the cable and the lock (stubs/SiUSBXp).
+    /// </summary>
+    public class ConnectionTests : IDisposable
+    {
+        [DllImport("SiUSBXp.dll")]
+        private static extern void SIStub_Reset();
+
+        [DllImport("SiUSBXp.dll")]
+        private static extern void SIStub_SetPlugged(int isPlugged);
+
+        [DllImport("SiUSBXp.dll")]
+        private static extern void SIStub_SetSilent(int isSilent);
+
+        [DllImport("SiUSBXp.dll")]
+        private static extern void SIStub_SetMasterCode(string code);
+
+        private readonly ICombiBApi _api = CombiBApiFactory.GetCombiBApi();
+        private readonly IConnections _connections;
+        private readonly List<int> _progress = new List<int>();
+
+        public ConnectionTests()
+        {
+            SIStub_Reset();
+            TranslationManager.CurrentLanguage = new CultureInfo("en");
+            _connections = _api.GetConnections();
+        }
+
+        public void Dispose()
+        {
+            SIStub_Reset();
+        }
+
+        /// <summary>
+        /// As the start view does: the cable is found, then Connect marks the connection as connected.
+        /// </summary>
+        private void Connect(string masterPin)
+        {
+            _connections.RefreshConnections();
+            _connections.IsConnected = true;
+            _connections.CurrentConnection.MasterPin = masterPin;
+        }
+
+        private void Progress(object sender, ProgressChangedEventArgs e)
+        {
+            lock (_progress)
+            {
+                _progress.Add(e.ProgressPercentage);
+            }
+        }
+
+        [Fact]
+        public void RefreshFindsThePluggedCableAndReportsItsRemoval()
+        {
+            var unplugged = 0;
+            _connections.UsbDeviceUnplugged += (s, e) => unplugged++;
+
+            _connections.RefreshConnections();
+
+            var connection = _connections.AvailableConnections.Single();
+            Assert.Same(connection, _connections.CurrentConnection);
+            Assert.Equal("cb30a001", connection.UsbSerialNumber);
+            Assert.Equal("CB30A001", connection.ViewSerialNumber);
+            Assert.Equal("CombiB programming cable", connection.UsbProductName);
+
+            _connections.RefreshConnections();
+            Assert.Single(_connections.AvailableConnections);
+
+            SIStub_SetPlugged(0);
+            _connections.RefreshConnections();
+
+            Assert.Equal(1, unplugged);
+            Assert.Null(_connections.CurrentConnection);
+            Assert.Empty(_connections.AvailableConnections);
+        }
+
+        [Fact]
+        public void LoadLockStateReadsTheStateIntoTheApplicationSettings()
+        {
+            Assert.True(_api.CombiB30Functions.LoadLockState(CancellationToken.None).HasError);
+
+            Connect("");
+            var result = _api.CombiB30Functions.LoadLockState(CancellationToken.None);
+
+            Assert.False(result.HasError);
+            Assert.Equal("Closed", result.Message);
+            Assert.Equal(LockState.Closed, _api.ApplicationSettings.LockState);
+        }
+
+        [Fact]
+        public void SendMasterPinIsAcceptedOnlyWithTheLocksMasterCode()
+        {
+            Connect("00123456");
+            Assert.True(_api.CombiB30Functions.SendMasterPin(CancellationToken.None));
+
+            SIStub_SetMasterCode("00654321");
+            Assert.False(_api.CombiB30Functions.SendMasterPin(CancellationToken.None));
+
+            _connections.CurrentConnection.MasterPin = "00654321";
+            Assert.True(_api.CombiB30Functions.SendMasterPin(CancellationToken.None));
+        }
+
+        [Fact]
+        public void BothFunctionClassesReadTheFactoryState()
+        {
+            Connect("");
+
+            var standard = _api.CombiB30Functions.GetFactoryState(DeviceType.CombiB30, CancellationToken.None);
+            var factory = _api.CombiB30FactoryFunctions.GetFactoryState(DeviceType.Lock, CancellationToken.None);
+
+            Assert.False(standard.HasError);
+            Assert.Equal("FF", standard.PayLoad);
+            Assert.False(factory.HasError);
+            Assert.Equal("FF", factory.PayLoad);
+        }
+
+        [Fact]
+        public void FactoryReadsFillTheFactorySettings()
+        {
+            Connect("");
+            var settings = _api.GetCombiB30FactorySettings();
+
+            _api.CombiB30FactoryFunctions.LoadFactorySettings(Progress);
+
+            Assert.Equal("FF", settings.FactoryState);
+            Assert.True(((Core.Settings.Dto.CombiB30FactorySettings)settings).IsFactoryModeEnabled);
+            Assert.Equal("0012346", settings.WsaNumber);
+            Assert.Equal(12, settings.BgrNumberStart);
+            Assert.Equal(12, settings.BgrNumber);
+            Assert.Equal(2, settings.VersionNumber);
+            Assert.Equal("15", settings.ProductionCalendarWeek);
+            Assert.Equal(9, settings.ProductionYear);
+            Assert.Equal(0x11, settings.SoftwareId);
+            Assert.Equal(7, settings.VerifierId);
+            Assert.Equal(new[] { 14, 28, 42, 56, 70, 84, 98 }, _progress);
+
+            _api.CombiB30FactoryFunctions.LoadAnalyzeFactorySettings(Progress);
+
+            var analyze = settings.AnalyzeFactorySettings;
+            Assert.Equal("0012346", analyze.WsaNumber);
+            Assert.Equal(15, analyze.ProductionCalendarWeek);
+            Assert.Equal(7, analyze.VerifierId);
+
+            _api.CombiB30FactoryFunctions.GetLockState(CancellationToken.None);
+            Assert.Equal("Closed", settings.LockState);
+        }
+
+        [Fact]
+        public void ReadInfoFlashListsEveryRowOfTheFourSegments()
+        {
+            Connect("");
+
+            _api.CombiB30FactoryFunctions.ReadInfoFlash(Progress, CancellationToken.None);
+
+            var lines = _api.GetCombiB30FactorySettings().AnalyzeFactorySettings.InfoFlash.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(16, lines.Length);
+            Assert.Equal("A0: 000102030405060708090A0B0C0D0E0F", lines[0]);
+            Assert.Equal("D3: F0F1F2F3F4F5F6F7F8F9FAFBFCFDFEFF", lines[15]);
+            Assert.Equal(16, _progress.Count);
+        }
+
+        [Fact]
+        public void ALockThatDoesNotAnswerEndsTheJobWithAnError()
+        {
+            Connect("00123456");
+            SIStub_SetSilent(1);
+
+            var lockState = _api.CombiB30Functions.LoadLockState(CancellationToken.None);
+            var factoryState = _api.CombiB30FactoryFunctions.GetFactoryState(DeviceType.Lock, CancellationToken.None);
+
+            Assert.True(lockState.HasError);
+            Assert.Equal("Error: Could not load lock state!", lockState.Message);
+            Assert.Equal(LockState.Open, _api.ApplicationSettings.LockState);
+            Assert.True(factoryState.HasError);
+            Assert.Equal("The lock is not in programming mode.", factoryState.Message);
+        }
+    }
+}
