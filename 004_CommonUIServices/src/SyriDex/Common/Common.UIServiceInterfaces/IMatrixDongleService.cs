@@ -1,0 +1,9 @@
+namespace Common.UIServiceInterfaces
+{
+    public interface IMatrixDongleService
+    {
+        bool IsC30BitSet();
+
+        bool IsC30FactoryBitSet();
+    }
+}

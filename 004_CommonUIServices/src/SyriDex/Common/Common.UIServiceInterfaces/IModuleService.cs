@@ -1,0 +1,9 @@
+namespace Common.UIServiceInterfaces
+{
+    public interface IModuleService
+    {
+        void RegisterModule(string moduleName, IModuleViewManager moduleViewManager);
+
+        void ActivateModule(string moduleName);
+    }
+}

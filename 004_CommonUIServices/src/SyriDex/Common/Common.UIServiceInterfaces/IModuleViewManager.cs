@@ -1,0 +1,7 @@
+namespace Common.UIServiceInterfaces
+{
+    public interface IModuleViewManager
+    {
+        void ActivateModule();
+    }
+}
