@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Common.UIServiceInterfaces;
+using Core.ApiInterfaces;
 using Module.CB30Standard.ViewModels;
 
 namespace Module.CB30Standard.Views
@@ -40,6 +41,18 @@ namespace Module.CB30Standard.Views
             {
                 checkBox.Focus();
             }   
+        }
+
+        private void Pin_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var passwordBox = (PasswordBox)sender;
+            ((IUserCodeSettings)passwordBox.DataContext).Pin = passwordBox.Password;
+        }
+
+        private void PinConfirmation_OnPasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var passwordBox = (PasswordBox)sender;
+            ((IUserCodeSettings)passwordBox.DataContext).PinConfirmed = passwordBox.Password;
         }
     }
 }

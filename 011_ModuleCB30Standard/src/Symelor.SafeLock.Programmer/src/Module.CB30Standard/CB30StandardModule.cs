@@ -19,21 +19,23 @@ namespace Module.CB30Standard
         private readonly IModuleService _moduleService;
         private readonly IMainMenuService _mainMenuService;
         private readonly ICombiBApiService _combiBApiService;
+        private readonly IWindowService _windowService;
 
-        public CB30StandardModule(IUnityContainer container, IRegionManager regionManager, IModuleService moduleService, IMainMenuService mainMenuService, ICombiBApiService combiBApiService)
+        public CB30StandardModule(IUnityContainer container, IRegionManager regionManager, IModuleService moduleService, IMainMenuService mainMenuService, ICombiBApiService combiBApiService, IWindowService windowService)
         {
             _container = container;
             _regionManager = regionManager;
             _moduleService = moduleService;
             _mainMenuService = mainMenuService;
             _combiBApiService = combiBApiService;
+            _windowService = windowService;
         }
 
         public void Initialize()
         {
             InitializeViews();
 
-            var contentMenu = new CB30StandardMenuViewModel(_regionManager, _mainMenuService, _combiBApiService);
+            var contentMenu = new CB30StandardMenuViewModel(_regionManager, _mainMenuService, _combiBApiService, _windowService);
             contentMenu.Initialize();
         }
 
