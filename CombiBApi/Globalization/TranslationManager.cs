@@ -9,8 +9,9 @@ namespace Symelor.Safelock.Globalization
     /// </summary>
     public static class TranslationManager
     {
+        // keys are found in any case: the enum names Disabled and DISABLED are one key
         private static readonly ResourceManager _resourceManager =
-            new ResourceManager("CombiBApi.Globalization.Strings", typeof(TranslationManager).Assembly);
+            new ResourceManager("CombiBApi.Globalization.Strings", typeof(TranslationManager).Assembly) { IgnoreCase = true };
 
         private static CultureInfo _currentLanguage = CultureInfo.CurrentUICulture;
 

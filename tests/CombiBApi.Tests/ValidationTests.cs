@@ -72,6 +72,8 @@ namespace CombiBApi.Tests
 
             var code = new UserCodeSettings { UserId = 3, State = UserCodeState.DISABLED };
             Assert.True(code.Disable);
+            Assert.Equal("Disabled", code.StateString);
+            Assert.Equal("Not defined", new UserCodeSettings { State = UserCodeState.UNRESERVED }.StateString);
             Assert.True(code.IsDeleteCheckboxEnabled);
             code.Delete = true;
             Assert.False(code.Disable);
