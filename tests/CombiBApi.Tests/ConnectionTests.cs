@@ -33,6 +33,15 @@ namespace CombiBApi.Tests
         private readonly IConnections _connections;
         private readonly List<int> _progress = new List<int>();
 
+        static ConnectionTests()
+        {
+            // each test connects anew, and the worker of each connection keeps a pool thread for good:
+            // enough threads that a request never waits for one past its timeout
+            int workerThreads, completionPortThreads;
+            ThreadPool.GetMinThreads(out workerThreads, out completionPortThreads);
+            ThreadPool.SetMinThreads(Math.Max(workerThreads, 64), completionPortThreads);
+        }
+
         public ConnectionTests()
         {
             SIStub_Reset();
@@ -187,6 +196,10 @@ namespace CombiBApi.Tests
             Assert.Equal(LockState.Open, _api.ApplicationSettings.LockState);
             Assert.True(factoryState.HasError);
             Assert.Equal("The lock is not in programming mode.", factoryState.Message);
+
+            // the answer to the next request belongs to that request, not to the one that timed out
+            SIStub_SetSilent(0);
+            Assert.False(_api.CombiB30Functions.LoadLockState(CancellationToken.None).HasError);
         }
     }
 }

@@ -247,6 +247,11 @@ namespace Connection.SiUsbXp
                 var checkStatus = SiUSBXp.SI_CheckRXQueue(cyHandle, ref numBytesAvailable, ref queueStatus);
             } while (numBytesAvailable < 6);
 
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return null;
+            }
+
             var byteVal = new byte[1024];
             uint numBytesRead = 0;
             uint bytesToRead = Math.Min(numBytesAvailable, (uint)byteVal.Length);
