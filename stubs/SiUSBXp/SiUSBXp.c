@@ -1,12 +1,14 @@
 /*
- * Stand-in for the Silicon Labs USBXpress driver (SiUSBXp.dll) with one USB programming cable plugged in
- * and a CombiB30 lock behind it. Built into libSiUSBXp.so, which Mono loads for DllImport("SiUSBXp.dll").
+ * Stand-in for the Silicon Labs USBXpress driver (SiUSBXp.dll) with USB programming cables plugged in (one
+ * by default) and a CombiB30 lock behind them. Built into libSiUSBXp.so, which Mono loads for DllImport("SiUSBXp.dll").
  *
  * It exports the SI_* functions that DeviceFinder and SiUsbXpConnection call. Each request frame
  * ("$", 4 CRC chars, payload, CR) is answered with "$", 4 CRC chars, the source char 'B', the answer and
  * CR, computed from the state the lock keeps: written factory values are read back, the master code is
  * compared, writing the factory state leaves factory mode. A frame with a wrong CRC or an unknown request
- * gets no answer. Tests change anything else only through the SIStub_* functions at the end.
+ * gets no answer. An answer arrives over the serial line a piece at a time: each SI_CheckRXQueue finds up to
+ * LINE_BYTES_PER_CHECK more bytes of it, about what 19200 baud carries between two checks of the connection.
+ * Tests change anything else only through the SIStub_* functions at the end.
  */
 #include <pthread.h>
 #include <stdio.h>
@@ -17,6 +19,7 @@
 #define SI_WRITE_ERROR 0x04
 #define SI_RX_EMPTY 0x00
 #define SI_RX_READY 0x02
+#define LINE_BYTES_PER_CHECK 16
 
 static pthread_mutex_t mutex = PTHREAD_MUTEX_INITIALIZER;
 
@@ -30,7 +33,7 @@ static const int value_lengths[] = { 6, 4, 6, 2, 2, 2, 2, 8 };
 static char values[8][9];
 static char info_flash[4][4][33];
 static char rx[128];
-static unsigned int rx_length;
+static unsigned int rx_length, rx_arrived;
 
 static void reset(void)
 {
@@ -50,6 +53,7 @@ static void reset(void)
             for (b = 0; b < 16; b++)
                 sprintf(&info_flash[i][row][b * 2], "%02X", i * 64 + row * 16 + b);
     rx_length = 0;
+    rx_arrived = 0;
 }
 
 static void ensure_initialized(void)
@@ -92,6 +96,7 @@ static void answer(const char *text)
     memcpy(&rx[5], body, length);
     rx[5 + length] = '\r';
     rx_length = 6 + length;
+    rx_arrived = 0;
 }
 
 static int value_index(char function)
@@ -146,7 +151,7 @@ int SI_GetNumDevices(unsigned int *numDevices)
 {
     pthread_mutex_lock(&mutex);
     ensure_initialized();
-    *numDevices = plugged ? 1 : 0;
+    *numDevices = (unsigned int)plugged;
     pthread_mutex_unlock(&mutex);
     return SI_SUCCESS;
 }
@@ -157,10 +162,12 @@ int SI_GetProductString(unsigned int deviceNum, char *deviceString, unsigned int
 
     pthread_mutex_lock(&mutex);
     ensure_initialized();
-    if (!plugged || deviceNum != 0)
+    if (deviceNum >= (unsigned int)plugged)
         status = SI_DEVICE_NOT_FOUND;
+    else if (flags == 0)
+        sprintf(deviceString, "cb30a%03u", deviceNum + 1);
     else
-        strcpy(deviceString, flags == 0 ? "cb30a001" : "USBXpress Device");
+        strcpy(deviceString, "USBXpress Device");
     pthread_mutex_unlock(&mutex);
     return status;
 }
@@ -171,12 +178,13 @@ int SI_Open(unsigned int device, void **handle)
 
     pthread_mutex_lock(&mutex);
     ensure_initialized();
-    if (!plugged || device != 0)
+    if (device >= (unsigned int)plugged)
         status = SI_DEVICE_NOT_FOUND;
     else
     {
         *handle = (void *)1;
         rx_length = 0;
+        rx_arrived = 0;
     }
     pthread_mutex_unlock(&mutex);
     return status;
@@ -228,8 +236,9 @@ int SI_Write(void *handle, const char *buffer, unsigned int bytesToWrite, unsign
 int SI_CheckRXQueue(void *handle, unsigned int *numBytesInQueue, unsigned int *queueStatus)
 {
     pthread_mutex_lock(&mutex);
-    *numBytesInQueue = rx_length;
-    *queueStatus = rx_length > 0 ? SI_RX_READY : SI_RX_EMPTY;
+    rx_arrived = rx_length - rx_arrived > LINE_BYTES_PER_CHECK ? rx_arrived + LINE_BYTES_PER_CHECK : rx_length;
+    *numBytesInQueue = rx_arrived;
+    *queueStatus = rx_arrived > 0 ? SI_RX_READY : SI_RX_EMPTY;
     pthread_mutex_unlock(&mutex);
     return SI_SUCCESS;
 }
@@ -239,10 +248,11 @@ int SI_Read(void *handle, char *buffer, unsigned int bytesToRead, unsigned int *
     unsigned int count;
 
     pthread_mutex_lock(&mutex);
-    count = bytesToRead < rx_length ? bytesToRead : rx_length;
+    count = bytesToRead < rx_arrived ? bytesToRead : rx_arrived;
     memcpy(buffer, rx, count);
     memmove(rx, rx + count, rx_length - count);
     rx_length -= count;
+    rx_arrived -= count;
     *bytesReturned = count;
     pthread_mutex_unlock(&mutex);
     return SI_SUCCESS;
@@ -256,12 +266,12 @@ void SIStub_Reset(void)
     pthread_mutex_unlock(&mutex);
 }
 
-/* Test controls: plug the cable in (1) or pull it out (0). */
-void SIStub_SetPlugged(int isPlugged)
+/* Test controls: the number of cables plugged in (0 pulls them all out); cable n has the serial number cb30a00n. */
+void SIStub_SetPlugged(int cables)
 {
     pthread_mutex_lock(&mutex);
     ensure_initialized();
-    plugged = isPlugged;
+    plugged = cables;
     pthread_mutex_unlock(&mutex);
 }
 

@@ -5,6 +5,10 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Connection.CombiB30Tasks;
+using Connection.CombiBTaskInterfaces;
+using Connection.Dto;
+using Connection.Interfaces;
 using Core.ApiInterfaces;
 using Symelor.Safelock.Globalization;
 using Xunit;
@@ -21,7 +25,7 @@ namespace CombiBApi.Tests
         private static extern void SIStub_Reset();
 
         [DllImport("SiUSBXp.dll")]
-        private static extern void SIStub_SetPlugged(int isPlugged);
+        private static extern void SIStub_SetPlugged(int cables);
 
         [DllImport("SiUSBXp.dll")]
         private static extern void SIStub_SetSilent(int isSilent);
@@ -88,6 +92,15 @@ namespace CombiBApi.Tests
 
             _connections.RefreshConnections();
             Assert.Single(_connections.AvailableConnections);
+
+            // a cable plugged in later leaves the one the user chose current
+            SIStub_SetPlugged(2);
+            _connections.RefreshConnections();
+            _connections.CurrentConnection = _connections.AvailableConnections[1];
+            SIStub_SetPlugged(3);
+            _connections.RefreshConnections();
+            Assert.Equal(3, _connections.AvailableConnections.Count);
+            Assert.Same(_connections.AvailableConnections[1], _connections.CurrentConnection);
 
             SIStub_SetPlugged(0);
             _connections.RefreshConnections();
@@ -169,6 +182,32 @@ namespace CombiBApi.Tests
         }
 
         [Fact]
+        public void FactoryJobsReportAReadThatFailsInsteadOfCrashing()
+        {
+            Connect("");
+            var settings = _api.GetCombiB30FactorySettings();
+            var progressCalls = 0;
+
+            // the lock stops answering before the verifier id is read
+            _api.CombiB30FactoryFunctions.LoadFactorySettings((s, e) => { if (++progressCalls == 6) SIStub_SetSilent(1); });
+
+            Assert.Equal(0x11, settings.SoftwareId);
+            Assert.Equal(0, settings.VerifierId);
+
+            SIStub_SetSilent(0);
+            _api.CombiB30FactoryFunctions.LoadFactorySettings((s, e) => { });
+            progressCalls = 0;
+
+            // the lock stops answering before the verifier id is read back
+            var saved = _api.CombiB30FactoryFunctions.SaveSettings((s, e) => { if (++progressCalls == 13) SIStub_SetSilent(1); });
+
+            Assert.True(saved.HasError);
+            Assert.Equal("FactorySettingsSaveFailed".Translate(), saved.Message);
+            SIStub_SetSilent(0);
+            Assert.False(_api.CombiB30Functions.LoadLockState(CancellationToken.None).HasError);
+        }
+
+        [Fact]
         public void ReadInfoFlashListsEveryRowOfTheFourSegments()
         {
             Connect("");
@@ -199,6 +238,20 @@ namespace CombiBApi.Tests
 
             // the answer to the next request belongs to that request, not to the one that timed out
             SIStub_SetSilent(0);
+            Assert.False(_api.CombiB30Functions.LoadLockState(CancellationToken.None).HasError);
+        }
+
+        [Fact]
+        public void ARequestWhoseProgressReportThrowsFailsAloneAndTheConnectionWorksOn()
+        {
+            Connect("");
+            var tasksDto = new CombiBTasksDto((s, e) => { throw new InvalidOperationException(); }, true, CancellationToken.None);
+            tasksDto.Add(new GetLockStateTask());
+
+            ((IExecutionConnection)_connections.CurrentConnection).Add(tasksDto);
+
+            Assert.True(tasksDto.WaitingTask.Wait(5000));
+            Assert.Equal(Result.InterruptBySafelock, tasksDto.Tasks[0].TaskResult);
             Assert.False(_api.CombiB30Functions.LoadLockState(CancellationToken.None).HasError);
         }
     }

@@ -47,7 +47,7 @@ namespace Connection.CombiB30Tasks.AuditTasks
                     }
                     catch (Exception)
                     {
-                        //nothing to do
+                        TaskResult = Result.Timeout;
                     }
                 }
             }

@@ -209,7 +209,14 @@ namespace Module.CB30Standard.ViewModels
                                                                                      _auditCancellationTokenSource.
                                                                                          Token);
                                     });
-                                task1.Wait();
+                                try
+                                {
+                                    task1.Wait();
+                                }
+                                catch (AggregateException ex)
+                                {
+                                    Console.WriteLine(ex);
+                                }
                                 _dispatcherTimer.Stop();
                                 _isAuditLoadingRunning = false;
                                 LoadAuditEntriesCommand.RaiseCanExecuteChanged();

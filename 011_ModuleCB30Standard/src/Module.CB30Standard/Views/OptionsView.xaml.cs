@@ -23,10 +23,11 @@ namespace Module.CB30Standard.Views
         {
             if (_viewModel != null)
             {
-                if ((_viewModel.CombiB30Settings.UserCount() <= 2) && (_viewModel.CombiB30Settings.DualMode))
+                if ((_viewModel.CombiB30Settings.UserCount() < 2) && (_viewModel.CombiB30Settings.DualMode))
                 {
                     var caption = "ErrorDualModeDeleteUser".Translate();
                     MessageBox.Show(caption);
+                    _viewModel.CombiB30Settings.DualMode = false;
                 }
             }
         }

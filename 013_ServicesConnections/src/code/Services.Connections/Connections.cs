@@ -31,8 +31,9 @@ namespace Services.Connections {
                 {
                     AvailableConnections.Add(connection);
 
-                    // automatically make the first USB device the current connection
-                    CurrentConnection = AvailableConnections[0];
+                    // automatically make the first USB device the current connection, unless one is chosen
+                    if (CurrentConnection == null)
+                        CurrentConnection = AvailableConnections[0];
                 }
             }
 

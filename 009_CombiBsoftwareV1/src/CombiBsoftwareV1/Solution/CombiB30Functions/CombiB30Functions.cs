@@ -127,16 +127,16 @@ namespace Core.Functions
           var getSilentAlarmTask = GetSilentAlarm(cancellationToken);
           if (getSilentAlarmTask.PayLoad != null)
           {
-            _combiB30Settings.SilentAlarm = (bool) GetSilentAlarm(cancellationToken).PayLoad;
+            _combiB30Settings.SilentAlarm = (bool) (GetSilentAlarm(cancellationToken).PayLoad ?? originalSilentAlarm);
             if (originalSilentAlarm != _combiB30Settings.SilentAlarm)
             {
               Authorize(cancellationToken);
               SetSilentAlarm(cancellationToken);
-              _combiB30Settings.SilentAlarm = (bool) GetSilentAlarm(cancellationToken).PayLoad;
+              _combiB30Settings.SilentAlarm = (bool) (GetSilentAlarm(cancellationToken).PayLoad ?? originalSilentAlarm);
             }
           }
 
-          if ((bool) GetSilentAlarm(cancellationToken).PayLoad != originalSilentAlarm)
+          if (!Equals(GetSilentAlarm(cancellationToken).PayLoad, originalSilentAlarm))
             errorMsg = errorMsg + ("   - " + TranslationManager.Translate("ErrorSaveSilentMode")) + "\r\n";
 
           if (cancellationToken.IsCancellationRequested)
@@ -205,8 +205,11 @@ namespace Core.Functions
             return "";
 
           var getWindowDelayTask = GetTimeDelayAndConfirmationWindow(cancellationToken);
-          _combiB30Settings.ConfirmationWindow = ((List<int>) getWindowDelayTask.PayLoad)[1];
-          _combiB30Settings.TimeDelay = ((List<int>) getWindowDelayTask.PayLoad)[0];
+          if (!getWindowDelayTask.HasError)
+          {
+            _combiB30Settings.ConfirmationWindow = ((List<int>) getWindowDelayTask.PayLoad)[1];
+            _combiB30Settings.TimeDelay = ((List<int>) getWindowDelayTask.PayLoad)[0];
+          }
           _combiB30Settings.HasConfirmationWindowChanges = false;
           _combiB30Settings.HasTimeDelayChanges = false;
           Application.Current.Dispatcher.Invoke(new Action(() => _combiB30Settings.UserCodeSettings.Clear()));
@@ -302,7 +305,7 @@ namespace Core.Functions
         else
         {
           userCodeStateAfterChange = UserCodeState.Active;
-          break;
+          continue;
         }
         SendCancel(cancellationToken);
         listTargetState[userCodeChanged.UserId] = userCodeStateAfterChange.ToString();
@@ -678,14 +681,14 @@ namespace Core.Functions
         }
 
         var externalInput =
-          TranslationManager.Translate(((ExternalInputType)GetExternalInput(cancellationToken).PayLoad).ToString());
+          TranslationManager.Translate(((ExternalInputType)(GetExternalInput(cancellationToken).PayLoad ?? ExternalInputType.Exit)).ToString());
 
         _combiB30Settings.AuditSettings.AddSettingsConfigruation
           (TranslationManager.Translate("AlarmConfigurationInput"), externalInput.Substring(0, externalInput.Length - 1));
 
 
         var auditSilentAlarmStatus = TranslationManager.Translate("AuditStateInactive");
-        if ((bool)GetSilentAlarm(cancellationToken).PayLoad)
+        if (Equals(GetSilentAlarm(cancellationToken).PayLoad, true))
         {
           auditSilentAlarmStatus = TranslationManager.Translate("AuditStateActive");
         }
@@ -883,7 +886,7 @@ namespace Core.Functions
 
     private void LoadFromCbeFileConfiguration(string[] configurations)
     {
-      if (configurations.Length >= 37)
+      if (configurations.Length >= 38)
       {
       var softwareId = configurations[0].Split(':');
       _combiB30Settings.AuditSettings.AddSettingsConfigruation(softwareId[0].Trim() + ":", softwareId[1].Trim());

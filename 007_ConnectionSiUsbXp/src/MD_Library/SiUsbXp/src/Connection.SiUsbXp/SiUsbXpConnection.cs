@@ -27,7 +27,7 @@ namespace Connection.SiUsbXp
         private string _masterPin;
         private string _viewSerialNumber;
 
-        private static ManualResetEvent _taskManualResetEvent = new ManualResetEvent(true);
+        private readonly ManualResetEvent _taskManualResetEvent = new ManualResetEvent(true);
         private readonly BlockingCollection<CombiBTasksDto> _combiBTasksDtos = new BlockingCollection<CombiBTasksDto>();
 
         private IntPtr _cyHandle { get; set; }
@@ -149,12 +149,19 @@ namespace Connection.SiUsbXp
                                     if (combiBTasksDto.CalculateProgressSteps)
                                     {
                                         combiBTasksDto.ProgressChangedEventHandler(this, new ProgressChangedEventArgs(
-                                            (100 / combiBTasksDto.Tasks.Count * (countOfTasks + 1)), ""));
+                                            (100 * (countOfTasks + 1) / combiBTasksDto.Tasks.Count), ""));
                                     }
                                 }
                             }, cancellationTokenSouruce.Token);
 
-                            responseTask.Wait(SendTimeoutInMiliseconds);
+                            try
+                            {
+                                responseTask.Wait(SendTimeoutInMiliseconds);
+                            }
+                            catch (AggregateException)
+                            {
+                                // the analysis or the progress report failed: the request counts as not answered
+                            }
                             if (responseTask.Status != TaskStatus.RanToCompletion)
                             {
                                 cancellationTokenSouruce.Cancel();
@@ -256,6 +263,25 @@ namespace Connection.SiUsbXp
             uint numBytesRead = 0;
             uint bytesToRead = Math.Min(numBytesAvailable, (uint)byteVal.Length);
             int res = SiUSBXp.SI_Read(cyHandle, byteVal, bytesToRead, ref numBytesRead, IntPtr.Zero);
+
+            // the answer arrives over the line a piece at a time: read on until its closing CR
+            while (numBytesRead < byteVal.Length && (numBytesRead == 0 || byteVal[numBytesRead - 1] != 13))
+            {
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    return null;
+                }
+
+                Thread.Sleep(WaitBeforReading);
+                uint queueStatus = 0;
+                SiUSBXp.SI_CheckRXQueue(cyHandle, ref numBytesAvailable, ref queueStatus);
+                var rest = new byte[Math.Min(numBytesAvailable, (uint)byteVal.Length - numBytesRead)];
+                uint numRestRead = 0;
+                if (rest.Length > 0)
+                    SiUSBXp.SI_Read(cyHandle, rest, (uint)rest.Length, ref numRestRead, IntPtr.Zero);
+                Array.Copy(rest, 0, byteVal, numBytesRead, numRestRead);
+                numBytesRead += numRestRead;
+            }
 
             var returnValue = new byte[Math.Min(numBytesRead, (uint)byteVal.Length)];
             Array.Copy(byteVal, returnValue, returnValue.Length);

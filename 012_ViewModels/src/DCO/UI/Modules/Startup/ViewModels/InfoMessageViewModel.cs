@@ -83,8 +83,9 @@ namespace Module.StartUp.ViewModels
 
             Task.Factory.StartNew(() =>
             {
-                combiBApi.CombiB30Functions.LoadLockState(CancellationToken.None);
                 var accepted = combiBApi.CombiB30Functions.SendMasterPin(CancellationToken.None);
+                if (accepted)
+                    combiBApi.CombiB30Functions.LoadLockState(CancellationToken.None);
 
                 this._dispatcher.Invoke(new Action(() =>
                 {

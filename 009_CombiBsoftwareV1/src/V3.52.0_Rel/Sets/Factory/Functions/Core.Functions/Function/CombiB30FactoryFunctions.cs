@@ -59,32 +59,32 @@ namespace Core.Functions
 
                 var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
 
-                _combiB30FactorySettings.AnalyzeFactorySettings.BgrNumber = (int)bgrNumberTaskResult.PayLoad;
+                _combiB30FactorySettings.AnalyzeFactorySettings.BgrNumber = (int)(bgrNumberTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 2, null));
 
                 var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
 
-                _combiB30FactorySettings.AnalyzeFactorySettings.VersionNumber = (long)versionNumberTaskResult.PayLoad;
+                _combiB30FactorySettings.AnalyzeFactorySettings.VersionNumber = (long)(versionNumberTaskResult.PayLoad ?? 0L);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 3, null));
 
                 var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
 
-                _combiB30FactorySettings.AnalyzeFactorySettings.ProductionCalendarWeek = (int)productionCalendarWeekTaskResult.PayLoad;
+                _combiB30FactorySettings.AnalyzeFactorySettings.ProductionCalendarWeek = (int)(productionCalendarWeekTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 4, null));
 
                 var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
 
-                _combiB30FactorySettings.AnalyzeFactorySettings.ProductionYear = (int)productionYearTaskResult.PayLoad;
+                _combiB30FactorySettings.AnalyzeFactorySettings.ProductionYear = (int)(productionYearTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 5, null));
 
                 var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
 
-                _combiB30FactorySettings.AnalyzeFactorySettings.SoftwareId = (int)softwareIdTaskResult.PayLoad;
+                _combiB30FactorySettings.AnalyzeFactorySettings.SoftwareId = (int)(softwareIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 6, null));
 
                 var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
 
-                _combiB30FactorySettings.AnalyzeFactorySettings.VerifierId = (int)verifierIdTaskResult.PayLoad;
+                _combiB30FactorySettings.AnalyzeFactorySettings.VerifierId = (int)(verifierIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 7, null));
             }
         }
@@ -111,27 +111,27 @@ namespace Core.Functions
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter, null));
 
                 var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
-                _combiB30FactorySettings.BgrNumberStart = (int)bgrNumberTaskResult.PayLoad;
+                _combiB30FactorySettings.BgrNumberStart = (int)(bgrNumberTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 2, null));
 
                 var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
-                _combiB30FactorySettings.VersionNumber = (long)versionNumberTaskResult.PayLoad;
+                _combiB30FactorySettings.VersionNumber = (long)(versionNumberTaskResult.PayLoad ?? 0L);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 3, null));
 
                 var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.Device, cancelationToken.Token);
-                _combiB30FactorySettings.ProductionCalendarWeek = productionCalendarWeekTaskResult.PayLoad.ToString();
+                _combiB30FactorySettings.ProductionCalendarWeek = (productionCalendarWeekTaskResult.PayLoad ?? 0).ToString();
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 4, null));
 
                 var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.Device, cancelationToken.Token);
-                _combiB30FactorySettings.ProductionYear = (int)productionYearTaskResult.PayLoad;
+                _combiB30FactorySettings.ProductionYear = (int)(productionYearTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 5, null));
 
                 var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.Device, cancelationToken.Token);
-                _combiB30FactorySettings.SoftwareId = (int)softwareIdTaskResult.PayLoad;
+                _combiB30FactorySettings.SoftwareId = (int)(softwareIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 6, null));
 
                 var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.Device, cancelationToken.Token);
-                _combiB30FactorySettings.VerifierId = (int)verifierIdTaskResult.PayLoad;
+                _combiB30FactorySettings.VerifierId = (int)(verifierIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 7, null));
             }
         }
@@ -197,13 +197,13 @@ namespace Core.Functions
 
             var results = new System.Collections.Generic.List<bool>();
 
-            results.Add(long.Parse(_combiB30FactorySettings.WsaNumber) == long.Parse((string)wsaNumberTaskResult.PayLoad));
-            results.Add(_combiB30FactorySettings.VerifierId == (int)verifierIdTaskResult.PayLoad);
-            results.Add(_combiB30FactorySettings.VersionNumber == (long)versionNumberTaskResult.PayLoad);
-            results.Add(_combiB30FactorySettings.SoftwareId == (int)softwareIdTaskResult.PayLoad);
-            results.Add(int.Parse(_combiB30FactorySettings.ProductionCalendarWeek) == (int)productionCalendarWeekTaskResult.PayLoad);
-            results.Add(_combiB30FactorySettings.ProductionYear == (int)productionYearTaskResult.PayLoad);
-            results.Add(_combiB30FactorySettings.BgrNumber == (int)bgrNumberTaskResult.PayLoad);
+            results.Add(!wsaNumberTaskResult.HasError && long.Parse(_combiB30FactorySettings.WsaNumber) == long.Parse((string)wsaNumberTaskResult.PayLoad));
+            results.Add(!verifierIdTaskResult.HasError && _combiB30FactorySettings.VerifierId == (int)verifierIdTaskResult.PayLoad);
+            results.Add(!versionNumberTaskResult.HasError && _combiB30FactorySettings.VersionNumber == (long)versionNumberTaskResult.PayLoad);
+            results.Add(!softwareIdTaskResult.HasError && _combiB30FactorySettings.SoftwareId == (int)softwareIdTaskResult.PayLoad);
+            results.Add(!productionCalendarWeekTaskResult.HasError && int.Parse(_combiB30FactorySettings.ProductionCalendarWeek) == (int)productionCalendarWeekTaskResult.PayLoad);
+            results.Add(!productionYearTaskResult.HasError && _combiB30FactorySettings.ProductionYear == (int)productionYearTaskResult.PayLoad);
+            results.Add(!bgrNumberTaskResult.HasError && _combiB30FactorySettings.BgrNumber == (int)bgrNumberTaskResult.PayLoad);
 
             var taskResult = new TaskResult
             {
@@ -224,6 +224,8 @@ namespace Core.Functions
             //Save settings into file
             if (!exitResult.HasError)
                 SaveFactorySettingsIntoFile();
+            else
+                return exitResult;
 
             _combiB30FactorySettings.BgrNumber++;
 
