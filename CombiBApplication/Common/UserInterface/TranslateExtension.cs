@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Data;
 using System.Windows.Markup;
 using Microsoft.Practices.Prism.ViewModel;
@@ -11,6 +12,9 @@ namespace Common.UserInterface
     /// </summary>
     public class TranslateExtension : MarkupExtension
     {
+        // one text per key, shared by all its uses: a text stays subscribed to the static LanguageChanged, so views opened again add none
+        private static readonly Dictionary<string, TranslatedText> _texts = new Dictionary<string, TranslatedText>();
+
         public TranslateExtension(string key)
         {
             Key = key;
@@ -20,7 +24,13 @@ namespace Common.UserInterface
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            var binding = new Binding("Text") { Source = new TranslatedText(Key), Mode = BindingMode.OneWay };
+            TranslatedText text;
+            if (!_texts.TryGetValue(Key, out text))
+            {
+                _texts[Key] = text = new TranslatedText(Key);
+            }
+
+            var binding = new Binding("Text") { Source = text, Mode = BindingMode.OneWay };
             return binding.ProvideValue(serviceProvider);
         }
 
