@@ -96,16 +96,30 @@ namespace CombiBApi.Tests
             settings.ConfirmationWindow = 3;
             settings.ExternalInputType = ExternalInputType.RemoteOverride;
             settings.SilentAlarm = true;
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo"); // a machine not at UTC
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                settings.SystemDateTime = new DateTime(2018, 3, 4, 10, 20, 0, DateTimeKind.Local);
 
-            _api.ExportSettings(_path);
+                _api.ExportSettings(_path);
 
-            var content = File.ReadAllBytes(_path);
-            Assert.DoesNotContain("TimeDelay", Encoding.UTF8.GetString(content));
-            var imported = (CombiB30Settings)new XmlSerializer(typeof(CombiB30Settings)).Deserialize(Decrypt(content));
-            Assert.Equal(12, imported.TimeDelay);
-            Assert.Equal(3, imported.ConfirmationWindow);
-            Assert.Equal(ExternalInputType.RemoteOverride, imported.ExternalInputType);
-            Assert.True(imported.SilentAlarm);
+                var content = File.ReadAllBytes(_path);
+                Assert.DoesNotContain("TimeDelay", Encoding.UTF8.GetString(content));
+                var imported = (CombiB30Settings)new XmlSerializer(typeof(CombiB30Settings)).Deserialize(Decrypt(content));
+                Assert.Equal(12, imported.TimeDelay);
+                Assert.Equal(3, imported.ConfirmationWindow);
+                Assert.Equal(ExternalInputType.RemoteOverride, imported.ExternalInputType);
+                Assert.True(imported.SilentAlarm);
+                Assert.Equal(settings.SystemDateTime.ToUniversalTime(), imported.SystemDateTime.ToUniversalTime());
+                Assert.Equal(new DateTime(2018, 3, 4, 10, 20, 0), imported.SystemDateTime);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         /// <summary>

@@ -372,7 +372,7 @@ namespace Core.Settings.Dto
                     }
                     else
                     {
-                        writer.WriteElementString(p.Name, ((DateTime)p.GetValue(this, null)).ToString("u"));
+                        writer.WriteElementString(p.Name, ((DateTime)p.GetValue(this, null)).ToUniversalTime().ToString("u"));
                     }
                 }
             }
@@ -387,14 +387,14 @@ namespace Core.Settings.Dto
         {
             var element = XElement.Load(reader);
 
-            foreach (var item in element.Elements())
+            foreach (var item in element.Elements().OrderBy(e => e.Name.LocalName.StartsWith("Has")))
             {
                 var p = GetType().GetProperty(item.Name.ToString());
                 if (p != null && p.CanWrite && p.PropertyType != null)
                 {
                     if (p.PropertyType == typeof(DateTime))
                     {
-                        p.SetValue(this, DateTime.Parse(item.Value).ToUniversalTime(), null);
+                        p.SetValue(this, DateTime.Parse(item.Value).ToLocalTime(), null);
                     }
                     else
                     {

@@ -378,7 +378,8 @@ namespace Core.Settings.Dto
             if(InhibitionTime != 2)
             {
                 decimal result = 1.0m/(InhibitionTime/2 - 1.0m);
-                InhibitionFactor = System.Convert.ToInt32(result);
+                if (System.Math.Abs(result) < int.MaxValue)
+                    InhibitionFactor = System.Convert.ToInt32(result);
             }
         }
         #endregion

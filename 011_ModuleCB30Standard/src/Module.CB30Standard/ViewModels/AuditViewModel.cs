@@ -180,6 +180,7 @@ namespace Module.CB30Standard.ViewModels
         {
             _auditCancellationTokenSource.Cancel();
             _isAuditLoadingRunning = false;
+            CancelLoadAuditEntriesCommand.RaiseCanExecuteChanged();
             ExportAuditCommand.RaiseCanExecuteChanged();
         }
 
@@ -189,6 +190,9 @@ namespace Module.CB30Standard.ViewModels
             {
                 lock (_loadAuditObject)
                 {
+                    if (_isAuditLoadingRunning)
+                        return;
+                    _isAuditLoadingRunning = true;
                     LoadAuditEntriesCommand.RaiseCanExecuteChanged();
                     Task.Factory.StartNew(() =>
                     {
@@ -226,6 +230,8 @@ namespace Module.CB30Standard.ViewModels
                         }
                         else
                         {
+                            _isAuditLoadingRunning = false;
+                            LoadAuditEntriesCommand.RaiseCanExecuteChanged();
                             _dispatcher.Invoke(new Action(() =>
                             {
                                 MessageBox.Show("NoDeviceFound".Translate(), "NoDeviceCaption".Translate(), MessageBoxButton.OK, MessageBoxImage.Hand);

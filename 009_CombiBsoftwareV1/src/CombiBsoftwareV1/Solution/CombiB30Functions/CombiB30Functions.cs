@@ -1314,24 +1314,32 @@ namespace Core.Functions
 
             if (getAuditEntryTask.TaskResult == Result.Ok)
             {
-              var result = ((GetAuditEntryTask)loadDto.Tasks[0]).ResultValue;
-              userId = int.Parse(Encoding.ASCII.GetString(result.GetRange(0, 2).ToArray()));
-              var hour = int.Parse(Encoding.ASCII.GetString(result.GetRange(2, 2).ToArray()));
-              var minute = int.Parse(Encoding.ASCII.GetString(result.GetRange(4, 2).ToArray()));
-              var day = int.Parse(Encoding.ASCII.GetString(result.GetRange(6, 2).ToArray()));
-              var month = int.Parse(Encoding.ASCII.GetString(result.GetRange(8, 2).ToArray()));
-              var year = int.Parse(Encoding.ASCII.GetString(result.GetRange(10, 2).ToArray()));
-              auditEventDateTime = new DateTime(2013 + year, month, day, hour, minute, 0);
-              var auditEvent = int.Parse(Encoding.ASCII.GetString(result.GetRange(12, 3).ToArray()));
-              var attemptsOev = int.Parse(Encoding.ASCII.GetString(result.GetRange(15, 4).ToArray()));
-              var payload = string.Empty;
-              
-              if (auditEvent == 22 || auditEvent == 44) // 22 -> CoreTask_WRONG_PIN_ATTEMPT 44 -> CoreTask_INTERLOCK_PIN_ATTEMP
+              try
               {
-                payload = "OEV: " + attemptsOev.ToString("D4").Substring(0, 2) + " OEBZ: " + attemptsOev.ToString("D4").Substring(2, 2);
-              }
+                var result = ((GetAuditEntryTask)loadDto.Tasks[0]).ResultValue;
+                userId = int.Parse(Encoding.ASCII.GetString(result.GetRange(0, 2).ToArray()));
+                var hour = int.Parse(Encoding.ASCII.GetString(result.GetRange(2, 2).ToArray()));
+                var minute = int.Parse(Encoding.ASCII.GetString(result.GetRange(4, 2).ToArray()));
+                var day = int.Parse(Encoding.ASCII.GetString(result.GetRange(6, 2).ToArray()));
+                var month = int.Parse(Encoding.ASCII.GetString(result.GetRange(8, 2).ToArray()));
+                var year = int.Parse(Encoding.ASCII.GetString(result.GetRange(10, 2).ToArray()));
+                auditEventDateTime = new DateTime(2013 + year, month, day, hour, minute, 0);
+                var auditEvent = int.Parse(Encoding.ASCII.GetString(result.GetRange(12, 3).ToArray()));
+                var attemptsOev = int.Parse(Encoding.ASCII.GetString(result.GetRange(15, 4).ToArray()));
+                var payload = string.Empty;
+              
+                if (auditEvent == 22 || auditEvent == 44) // 22 -> CoreTask_WRONG_PIN_ATTEMPT 44 -> CoreTask_INTERLOCK_PIN_ATTEMP
+                {
+                  payload = "OEV: " + attemptsOev.ToString("D4").Substring(0, 2) + " OEBZ: " + attemptsOev.ToString("D4").Substring(2, 2);
+                }
 
-              _combiB30Settings.AuditSettings.AddAuditEntry(userId, auditEventDateTime, "", (AuditEvent) auditEvent, payload);
+                _combiB30Settings.AuditSettings.AddAuditEntry(userId, auditEventDateTime, "", (AuditEvent) auditEvent, payload);
+              }
+              catch (Exception ex)
+              {
+                _combiB30Settings.AuditSettings.AddAuditEntry(userId, auditEventDateTime, "", AuditEvent.CoreTask_EVENT_LOG_MESSAGE, "An error occurrd while converting audit entry");
+                Console.WriteLine(ex);
+              }
             }
             else
             {

@@ -127,50 +127,55 @@ namespace Connection.SiUsbXp
                     if (combiBTasksDto != null && combiBTasksDto.CancellationToken.IsCancellationRequested == false)
                     {
                         _cyHandle = OpenConnection();
-
-                        for (int i = 0; i < combiBTasksDto.Tasks.Count; i++)
+                        try
                         {
-                            var task = combiBTasksDto.Tasks[i];
-                            var frame = BuildFrame(task);
-                            var cancellationTokenSouruce = new CancellationTokenSource();
-                            var cancellationToken = cancellationTokenSouruce.Token;
-
-                            var countOfTasks = i;
-
-                            // measure an wait measure timout + 100ms
-                            var responseTask = Task.Factory.StartNew(() =>
+                            for (int i = 0; i < combiBTasksDto.Tasks.Count; i++)
                             {
-                                var data = Send(_cyHandle, frame, cancellationToken);
-                                if (cancellationToken.IsCancellationRequested == false)
+                                var task = combiBTasksDto.Tasks[i];
+                                var frame = BuildFrame(task);
+                                var cancellationTokenSouruce = new CancellationTokenSource();
+                                var cancellationToken = cancellationTokenSouruce.Token;
+
+                                var countOfTasks = i;
+
+                                // measure an wait measure timout + 100ms
+                                var responseTask = Task.Factory.StartNew(() =>
                                 {
-                                    var allRecievedBytes = data.ToList();
-                                    task.AnalyzeCompleteFrame(allRecievedBytes);
-
-                                    if (combiBTasksDto.CalculateProgressSteps)
+                                    var data = Send(_cyHandle, frame, cancellationToken);
+                                    if (cancellationToken.IsCancellationRequested == false)
                                     {
-                                        combiBTasksDto.ProgressChangedEventHandler(this, new ProgressChangedEventArgs(
-                                            (100 * (countOfTasks + 1) / combiBTasksDto.Tasks.Count), ""));
+                                        var allRecievedBytes = data.ToList();
+                                        task.AnalyzeCompleteFrame(allRecievedBytes);
+
+                                        if (combiBTasksDto.CalculateProgressSteps)
+                                        {
+                                            combiBTasksDto.ProgressChangedEventHandler(this, new ProgressChangedEventArgs(
+                                                (100 * (countOfTasks + 1) / combiBTasksDto.Tasks.Count), ""));
+                                        }
                                     }
+                                }, cancellationTokenSouruce.Token);
+
+                                try
+                                {
+                                    responseTask.Wait(SendTimeoutInMiliseconds);
                                 }
-                            }, cancellationTokenSouruce.Token);
+                                catch (AggregateException)
+                                {
+                                    // the analysis or the progress report failed: the request counts as not answered
+                                }
+                                if (responseTask.Status != TaskStatus.RanToCompletion)
+                                {
+                                    cancellationTokenSouruce.Cancel();
+                                    task.TaskResult = Result.InterruptBySafelock;
+                                }
+                            }
 
-                            try
-                            {
-                                responseTask.Wait(SendTimeoutInMiliseconds);
-                            }
-                            catch (AggregateException)
-                            {
-                                // the analysis or the progress report failed: the request counts as not answered
-                            }
-                            if (responseTask.Status != TaskStatus.RanToCompletion)
-                            {
-                                cancellationTokenSouruce.Cancel();
-                                task.TaskResult = Result.InterruptBySafelock;
-                            }
+                            combiBTasksDto.Result = Result.TaskSucceed;
                         }
-
-                        combiBTasksDto.Result = Result.TaskSucceed;
-                        CloseConnection();
+                        finally
+                        {
+                            CloseConnection();
+                        }
                         combiBTasksDto.WaitingTask.Start();
                     }
                     else if (combiBTasksDto != null)
