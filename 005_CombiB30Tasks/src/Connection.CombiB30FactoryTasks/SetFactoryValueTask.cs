@@ -25,14 +25,14 @@ namespace Connection.CombiB30FactoryTasks
 
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 {
                     Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0],
                     _destination,
                     Encoding.ASCII.GetBytes(FunctionNumber)[0],
                 };
-            tempTaskList.AddRange(Encoding.ASCII.GetBytes(_value));
-            return tempTaskList;
+            frame.AddRange(Encoding.ASCII.GetBytes(_value));
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)

@@ -13,13 +13,13 @@ namespace Connection.CombiB30Tasks
 
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 {
                     Encoding.ASCII.GetBytes("A")[0],
                     Encoding.ASCII.GetBytes("P")[0],
                     Encoding.ASCII.GetBytes("7")[0]
                 };
-            return tempTaskList;
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)

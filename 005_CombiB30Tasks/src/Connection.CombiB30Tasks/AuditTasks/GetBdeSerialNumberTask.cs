@@ -15,13 +15,13 @@ namespace Connection.CombiB30Tasks.AuditTasks
         }
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 { 
                     Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0], 
                     Encoding.ASCII.GetBytes("B")[0], 
                     Encoding.ASCII.GetBytes(FunctionNumber)[0], 
                 };
-            return tempTaskList;
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)
@@ -39,8 +39,7 @@ namespace Connection.CombiB30Tasks.AuditTasks
                 {
                     try
                     {
-                        string tempResult = Encoding.ASCII.GetString(frame.GetRange(7, 12).ToArray());
-                        ResultValue = tempResult;
+                        ResultValue = Encoding.ASCII.GetString(frame.GetRange(7, 12).ToArray());
 
                     }
                     catch (Exception)

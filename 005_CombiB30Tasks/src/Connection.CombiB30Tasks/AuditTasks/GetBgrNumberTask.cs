@@ -17,13 +17,13 @@ namespace Connection.CombiB30Tasks.AuditTasks
         }
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 { 
                     Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0],
                     _destination, 
                     Encoding.ASCII.GetBytes(FunctionNumber)[0],
                 };
-            return tempTaskList;
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)
@@ -41,8 +41,7 @@ namespace Connection.CombiB30Tasks.AuditTasks
                 {
                     try
                     {
-                        var tempResult= Encoding.ASCII.GetString(frame.GetRange(7, 4).ToArray());
-                        ResultValue = Int32.Parse(tempResult);
+                        ResultValue = Int32.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 4).ToArray()));
                     }
                     catch (Exception )
                     {

@@ -18,13 +18,13 @@ namespace Connection.CombiB30Tasks.AuditTasks
         }
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 { 
                     Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0], 
                     _destination, 
                     Encoding.ASCII.GetBytes(FunctionNumber)[0],
                 };
-            return tempTaskList;
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)
@@ -40,8 +40,7 @@ namespace Connection.CombiB30Tasks.AuditTasks
                 }
                 else
                 {
-                    int tempResult = Int32.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 2).ToArray()));
-                    ResultValue = tempResult;
+                    ResultValue = Int32.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 2).ToArray()));
                 }
             }
             else

@@ -17,14 +17,14 @@ namespace Connection.CombiB30Tasks.AuditTasks
         }
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 { 
                     Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0], 
                     Encoding.ASCII.GetBytes("B")[0], 
                     Encoding.ASCII.GetBytes(FunctionNumber)[0],  
                 };
-            tempTaskList.AddRange(Encoding.ASCII.GetBytes(_secureAuditEntry.ToString("D3")));//3 bytes ascii
-            return tempTaskList;
+            frame.AddRange(Encoding.ASCII.GetBytes(_secureAuditEntry.ToString("D3")));//3 bytes ascii
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)

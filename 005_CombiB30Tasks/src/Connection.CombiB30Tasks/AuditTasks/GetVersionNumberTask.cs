@@ -19,13 +19,13 @@ namespace Connection.CombiB30Tasks.AuditTasks
         }
         public override List<byte> GetCompleteFrameWithoutCrc()
         {
-            var tempTaskList = new List<byte>()
+            var frame = new List<byte>()
                 { 
                     Encoding.ASCII.GetBytes(Convert.ToChar((int)TaskOperation).ToString())[0], 
                     _destination, 
                     Encoding.ASCII.GetBytes(FunctionNumber)[0] 
                 };
-            return tempTaskList;
+            return frame;
         }
 
         public override void AnalyzeCompleteFrame(List<byte> frame)
@@ -43,8 +43,7 @@ namespace Connection.CombiB30Tasks.AuditTasks
                 {
                     try
                     {
-                        string temp = Encoding.ASCII.GetString(frame.GetRange(7, 6).ToArray());
-                        ResultValue = Int64.Parse(temp, NumberStyles.HexNumber);//hexformat
+                        ResultValue = Int64.Parse(Encoding.ASCII.GetString(frame.GetRange(7, 6).ToArray()), NumberStyles.HexNumber);//hexformat
                     }
                     catch (Exception)
                     {

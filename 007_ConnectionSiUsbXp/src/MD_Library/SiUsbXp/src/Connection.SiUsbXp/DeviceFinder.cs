@@ -29,14 +29,14 @@ namespace Connection.SiUsbXp
                     var deviceInformation = new SiUsbXpConnection();
 
                     var productString = new System.Text.StringBuilder(SiUSBXp.SI_MAX_DEVICE_STRLEN);
-                    if (SiUSBXp.SI_GetProductString(index, productString, 0) ==
+                    if (SiUSBXp.SI_GetProductString(index, productString, SiUSBXp.SI_RETURN_SERIAL_NUMBER) ==
                         SiUSBXp.ReturnCode.SI_SUCCESS)
                     {
                         deviceInformation.UsbSerialNumber = productString.ToString();
                     }
 
                     var productDescription = new System.Text.StringBuilder(SiUSBXp.SI_MAX_DEVICE_STRLEN);
-                    if (SiUSBXp.SI_GetProductString(index, productDescription, 1) ==
+                    if (SiUSBXp.SI_GetProductString(index, productDescription, SiUSBXp.SI_RETURN_DESCRIPTION) ==
                         SiUSBXp.ReturnCode.SI_SUCCESS)
                     {
                         deviceInformation.UsbProductName =

@@ -22,8 +22,8 @@ namespace Connection.SiUsbXp
     public class SiUsbXpConnection : NotificationObject, IConnection, IExecutionConnection, IDataErrorInfo
     {
         private Task _executingTask;
-        private const int WaitBeforReading = 10;
-        private const int SendTimeoutInMiliseconds = 1500; //WaitForMeasureTimout+ 100ms
+        private const int WaitBeforeReading = 10;
+        private const int SendTimeoutInMilliseconds = 1500; //WaitForMeasureTimout+ 100ms
         private string _masterPin;
         private string _viewSerialNumber;
 
@@ -133,10 +133,10 @@ namespace Connection.SiUsbXp
                             {
                                 var task = combiBTasksDto.Tasks[i];
                                 var frame = BuildFrame(task);
-                                var cancellationTokenSouruce = new CancellationTokenSource();
-                                var cancellationToken = cancellationTokenSouruce.Token;
+                                var cancellationTokenSource = new CancellationTokenSource();
+                                var cancellationToken = cancellationTokenSource.Token;
 
-                                var countOfTasks = i;
+                                var taskIndex = i;
 
                                 // measure an wait measure timout + 100ms
                                 var responseTask = Task.Factory.StartNew(() =>
@@ -144,20 +144,19 @@ namespace Connection.SiUsbXp
                                     var data = Send(_cyHandle, frame, cancellationToken);
                                     if (cancellationToken.IsCancellationRequested == false)
                                     {
-                                        var allRecievedBytes = data.ToList();
-                                        task.AnalyzeCompleteFrame(allRecievedBytes);
+                                        task.AnalyzeCompleteFrame(data.ToList());
 
                                         if (combiBTasksDto.CalculateProgressSteps)
                                         {
                                             combiBTasksDto.ProgressChangedEventHandler(this, new ProgressChangedEventArgs(
-                                                (100 * (countOfTasks + 1) / combiBTasksDto.Tasks.Count), ""));
+                                                (100 * (taskIndex + 1) / combiBTasksDto.Tasks.Count), ""));
                                         }
                                     }
-                                }, cancellationTokenSouruce.Token);
+                                }, cancellationTokenSource.Token);
 
                                 try
                                 {
-                                    responseTask.Wait(SendTimeoutInMiliseconds);
+                                    responseTask.Wait(SendTimeoutInMilliseconds);
                                 }
                                 catch (AggregateException)
                                 {
@@ -165,7 +164,7 @@ namespace Connection.SiUsbXp
                                 }
                                 if (responseTask.Status != TaskStatus.RanToCompletion)
                                 {
-                                    cancellationTokenSouruce.Cancel();
+                                    cancellationTokenSource.Cancel();
                                     task.TaskResult = Result.InterruptBySafelock;
                                 }
                             }
@@ -201,9 +200,9 @@ namespace Connection.SiUsbXp
 
         private void SetSiUsbXpTimeouts()
         {
-            uint readTimeout = SendTimeoutInMiliseconds;
-            uint writeTimeout = SendTimeoutInMiliseconds;
-            var result = SiUSBXp.SI_SetTimeouts(readTimeout, writeTimeout);
+            uint readTimeout = SendTimeoutInMilliseconds;
+            uint writeTimeout = SendTimeoutInMilliseconds;
+            SiUSBXp.SI_SetTimeouts(readTimeout, writeTimeout);
         }
 
         private IntPtr OpenConnection()
@@ -214,9 +213,9 @@ namespace Connection.SiUsbXp
             IntPtr cyHandle = new IntPtr();
             SiUSBXp.SI_STATUS = SiUSBXp.SI_Open(index, ref cyHandle);
             uint baudrate = 19200;
-            var result = SiUSBXp.SI_SetBaudRate(cyHandle, baudrate);
+            SiUSBXp.SI_SetBaudRate(cyHandle, baudrate);
             ushort lineControl = 0x800 | 1;
-            var resultPar = SiUSBXp.SI_SetLineControl(cyHandle, lineControl);
+            SiUSBXp.SI_SetLineControl(cyHandle, lineControl);
 
             return cyHandle;
         }
@@ -225,14 +224,14 @@ namespace Connection.SiUsbXp
         {
             uint numOfDevices = 0;
 
-            var ret = SiUSBXp.SI_GetNumDevices(ref numOfDevices);
+            SiUSBXp.SI_GetNumDevices(ref numOfDevices);
 
             uint currentIndex = 0;
             for (uint index = 0; index < numOfDevices; index++)
             {
                 var productString = new StringBuilder(SiUSBXp.SI_MAX_DEVICE_STRLEN);
 
-                if (SiUSBXp.SI_GetProductString(index, productString, 0) == SiUSBXp.ReturnCode.SI_SUCCESS &&
+                if (SiUSBXp.SI_GetProductString(index, productString, SiUSBXp.SI_RETURN_SERIAL_NUMBER) == SiUSBXp.ReturnCode.SI_SUCCESS &&
                     UsbSerialNumber == productString.ToString())
                 {
                     currentIndex = index;
@@ -243,7 +242,7 @@ namespace Connection.SiUsbXp
         private byte[] Send(IntPtr cyHandle, List<byte> frame, CancellationToken cancellationToken)
         {
             uint numBytesWritten = 0;
-            var writeStatus = SiUSBXp.SI_Write(cyHandle, frame.ToArray(), (uint)frame.Count(), ref numBytesWritten,
+            SiUSBXp.SI_Write(cyHandle, frame.ToArray(), (uint)frame.Count(), ref numBytesWritten,
                                               IntPtr.Zero);
 
             uint numBytesAvailable = 0;
@@ -254,9 +253,9 @@ namespace Connection.SiUsbXp
                     return null;
                 }
 
-                Thread.Sleep(WaitBeforReading);
+                Thread.Sleep(WaitBeforeReading);
                 uint queueStatus = 0;
-                var checkStatus = SiUSBXp.SI_CheckRXQueue(cyHandle, ref numBytesAvailable, ref queueStatus);
+                SiUSBXp.SI_CheckRXQueue(cyHandle, ref numBytesAvailable, ref queueStatus);
             } while (numBytesAvailable < 6);
 
             if (cancellationToken.IsCancellationRequested)
@@ -267,7 +266,7 @@ namespace Connection.SiUsbXp
             var byteVal = new byte[1024];
             uint numBytesRead = 0;
             uint bytesToRead = Math.Min(numBytesAvailable, (uint)byteVal.Length);
-            int res = SiUSBXp.SI_Read(cyHandle, byteVal, bytesToRead, ref numBytesRead, IntPtr.Zero);
+            SiUSBXp.SI_Read(cyHandle, byteVal, bytesToRead, ref numBytesRead, IntPtr.Zero);
 
             // the answer arrives over the line a piece at a time: read on until its closing CR
             while (numBytesRead < byteVal.Length && (numBytesRead == 0 || byteVal[numBytesRead - 1] != 13))
@@ -277,7 +276,7 @@ namespace Connection.SiUsbXp
                     return null;
                 }
 
-                Thread.Sleep(WaitBeforReading);
+                Thread.Sleep(WaitBeforeReading);
                 uint queueStatus = 0;
                 SiUSBXp.SI_CheckRXQueue(cyHandle, ref numBytesAvailable, ref queueStatus);
                 var rest = new byte[Math.Min(numBytesAvailable, (uint)byteVal.Length - numBytesRead)];
