@@ -35,8 +35,8 @@ namespace Core.ApiInterfaces
             set;
         }
 
-        void AddAuditEntry(int userId, System.DateTime dateTime, string relativeDateTime, AuditEvent auditEvent, string eventText);
-        void AddSettingsConfigruation(string title, string entryValue);
+        void AddAuditEntry(int userId, System.DateTime dateTime, string relativeDateTime, AuditEvent auditEvent, string payload);
+        void AddSettingsConfiguration(string title, string entryValue);
         void Clear();
     }
 }

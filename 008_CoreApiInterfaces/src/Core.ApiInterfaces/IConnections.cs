@@ -13,7 +13,7 @@ namespace Core.ApiInterfaces
         event EventHandler UsbDeviceUnplugged;
 
         void RefreshConnections();
-        void StartAutoLookup(TimeSpan tim);
+        void StartAutoLookup(TimeSpan interval);
         void StopAutoLookup();
     }
 }

@@ -30,7 +30,7 @@ namespace Core.Settings.Dto
 
         private readonly IAuditSettings _auditSettings = new AuditSettings();
 
-        private int _numberOfAuditEntires;
+        private int _numberOfAuditEntries;
         private int _numberOfSecureAuditEntries;
         private bool _settingsDisabled;
         private long _lockFirmwareVersion;
@@ -173,10 +173,10 @@ namespace Core.Settings.Dto
         [XmlIgnore]
         public int NumberOfAuditEntries
         {
-            get { return _numberOfAuditEntires; }
+            get { return _numberOfAuditEntries; }
             set
             {
-                _numberOfAuditEntires = value;
+                _numberOfAuditEntries = value;
                 RaisePropertyChanged(() => NumberOfAuditEntries);
             }
         }
@@ -222,7 +222,7 @@ namespace Core.Settings.Dto
 
         #endregion
 
-        #region construktors
+        #region Constructors
         public CombiB30Settings()
         {
             AttachUserCodeSettingsListChangedEvent();

@@ -26,7 +26,7 @@ namespace Core.Settings.Dto
 
         #endregion
 
-        #region constructos
+        #region Constructors
 
         public CombiBFileConfigurationSettings()
         {

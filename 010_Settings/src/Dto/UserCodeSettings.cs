@@ -32,7 +32,7 @@ namespace Core.Settings.Dto
 
         #endregion
 
-        #region constructos
+        #region Constructors
 
         public UserCodeSettings()
         {

@@ -215,7 +215,7 @@ namespace Core.Settings.Dto
             }));
         }
 
-        public void AddSettingsConfigruation(string title, string entryValue)
+        public void AddSettingsConfiguration(string title, string entryValue)
         {
             Application.Current.Dispatcher.Invoke(new Action(() => LockConfigurations.Add(new KeyValuePair<string, string>(title, entryValue))));
         }

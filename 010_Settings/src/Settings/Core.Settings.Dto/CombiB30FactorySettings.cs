@@ -42,7 +42,7 @@ namespace Core.Settings.Dto
         private int _bgrNumberStart;
         #endregion
 
-        #region Construktor
+        #region Constructors
 
         public CombiB30FactorySettings()
         {

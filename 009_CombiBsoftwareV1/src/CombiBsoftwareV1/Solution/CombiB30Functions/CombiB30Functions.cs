@@ -665,17 +665,17 @@ namespace Core.Functions
           auditStatus = TranslationManager.Translate("AuditStateActive");
         }
 
-        _combiB30Settings.AuditSettings.AddSettingsConfigruation(
+        _combiB30Settings.AuditSettings.AddSettingsConfiguration(
           TranslationManager.Translate("Dualcode"), auditStatus);
 
         var getTimeAndDelayWindowTask = GetTimeDelayAndConfirmationWindow(cancellationToken);
         if (!getTimeAndDelayWindowTask.HasError)
         {
-          _combiB30Settings.AuditSettings.AddSettingsConfigruation(
+          _combiB30Settings.AuditSettings.AddSettingsConfiguration(
             TranslationManager.Translate("TimeDelay"),
             ((List<int>) getTimeAndDelayWindowTask.PayLoad)[0].ToString());
 
-          _combiB30Settings.AuditSettings.AddSettingsConfigruation(
+          _combiB30Settings.AuditSettings.AddSettingsConfiguration(
             TranslationManager.Translate("ConfirmationWindow"),
             ((List<int>) getTimeAndDelayWindowTask.PayLoad)[1].ToString());
         }
@@ -683,7 +683,7 @@ namespace Core.Functions
         var externalInput =
           TranslationManager.Translate(((ExternalInputType)(GetExternalInput(cancellationToken).PayLoad ?? ExternalInputType.Exit)).ToString());
 
-        _combiB30Settings.AuditSettings.AddSettingsConfigruation
+        _combiB30Settings.AuditSettings.AddSettingsConfiguration
           (TranslationManager.Translate("AlarmConfigurationInput"), externalInput.Substring(0, externalInput.Length - 1));
 
 
@@ -693,11 +693,11 @@ namespace Core.Functions
           auditSilentAlarmStatus = TranslationManager.Translate("AuditStateActive");
         }
 
-        _combiB30Settings.AuditSettings.AddSettingsConfigruation
+        _combiB30Settings.AuditSettings.AddSettingsConfiguration
           (TranslationManager.Translate("SilentAlarm"), auditSilentAlarmStatus);
 
 
-        _combiB30Settings.AuditSettings.AddSettingsConfigruation
+        _combiB30Settings.AuditSettings.AddSettingsConfiguration
           (TranslationManager.Translate("AuditUserCodes"), TranslationManager.Translate("Status"));
 
         foreach (var userCode in _combiB30Settings.UserCodeSettings)
@@ -712,7 +712,7 @@ namespace Core.Functions
           {
             userCodeState = TranslationManager.Translate("StatusDisabled");
           }
-          _combiB30Settings.AuditSettings.AddSettingsConfigruation
+          _combiB30Settings.AuditSettings.AddSettingsConfiguration
             (TranslationManager.Translate("User") + string.Format(" {0}", string.Format(" {0}", userCode.UserId + ":")), userCodeState);
         }
 
@@ -889,122 +889,122 @@ namespace Core.Functions
       if (configurations.Length >= 38)
       {
       var softwareId = configurations[0].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(softwareId[0].Trim() + ":", softwareId[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(softwareId[0].Trim() + ":", softwareId[1].Trim());
 
       var bdeSerialNumber = configurations[1].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(bdeSerialNumber[0].Trim() + ":", bdeSerialNumber[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(bdeSerialNumber[0].Trim() + ":", bdeSerialNumber[1].Trim());
 
       var timeDelay = configurations[2].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(timeDelay[0].Trim() + ":", timeDelay[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(timeDelay[0].Trim() + ":", timeDelay[1].Trim());
 
       var confirmationWindow = configurations[3].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(confirmationWindow[0].Trim() + ":", confirmationWindow[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(confirmationWindow[0].Trim() + ":", confirmationWindow[1].Trim());
 
       var externalInput = configurations[4].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(externalInput[0].Trim() + ":", externalInput[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(externalInput[0].Trim() + ":", externalInput[1].Trim());
 
       var silentAlarm = configurations[5].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(silentAlarm[0].Trim() + ":", silentAlarm[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(silentAlarm[0].Trim() + ":", silentAlarm[1].Trim());
 
       var user01 = configurations[6].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user01[0].Trim() + ":", user01[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user01[0].Trim() + ":", user01[1].Trim());
 
       var user02 = configurations[7].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user02[0].Trim() + ":", user02[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user02[0].Trim() + ":", user02[1].Trim());
 
       var user03 = configurations[8].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user03[0].Trim() + ":", user03[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user03[0].Trim() + ":", user03[1].Trim());
 
       var user04 = configurations[9].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user04[0].Trim() + ":", user04[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user04[0].Trim() + ":", user04[1].Trim());
 
       var user05 = configurations[10].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user05[0].Trim() + ":", user05[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user05[0].Trim() + ":", user05[1].Trim());
 
       var user06 = configurations[11].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user06[0].Trim() + ":", user06[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user06[0].Trim() + ":", user06[1].Trim());
 
       var user07 = configurations[12].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user07[0].Trim() + ":", user07[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user07[0].Trim() + ":", user07[1].Trim());
 
       var user08 = configurations[13].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user08[0].Trim() + ":", user08[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user08[0].Trim() + ":", user08[1].Trim());
 
       var user09 = configurations[14].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user09[0].Trim() + ":", user09[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user09[0].Trim() + ":", user09[1].Trim());
 
       var user10 = configurations[15].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user10[0].Trim() + ":", user10[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user10[0].Trim() + ":", user10[1].Trim());
 
       var user11 = configurations[16].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user11[0].Trim() + ":", user11[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user11[0].Trim() + ":", user11[1].Trim());
 
       var user12 = configurations[17].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user12[0].Trim() + ":", user12[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user12[0].Trim() + ":", user12[1].Trim());
 
       var user13 = configurations[18].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user13[0].Trim() + ":", user13[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user13[0].Trim() + ":", user13[1].Trim());
 
       var user14 = configurations[19].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user14[0].Trim() + ":", user14[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user14[0].Trim() + ":", user14[1].Trim());
 
       var user15 = configurations[20].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user15[0].Trim() + ":", user15[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user15[0].Trim() + ":", user15[1].Trim());
 
       var user16 = configurations[21].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user16[0].Trim() + ":", user16[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user16[0].Trim() + ":", user16[1].Trim());
 
       var user17 = configurations[22].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user17[0].Trim() + ":", user17[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user17[0].Trim() + ":", user17[1].Trim());
 
       var user18 = configurations[23].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user18[0].Trim() + ":", user18[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user18[0].Trim() + ":", user18[1].Trim());
 
       var user19 = configurations[24].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user19[0].Trim() + ":", user19[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user19[0].Trim() + ":", user19[1].Trim());
 
       var user20 = configurations[25].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user20[0].Trim() + ":", user20[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user20[0].Trim() + ":", user20[1].Trim());
 
       var user21 = configurations[26].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user21[0].Trim() + ":", user21[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user21[0].Trim() + ":", user21[1].Trim());
 
       var user22 = configurations[27].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user22[0].Trim() + ":", user22[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user22[0].Trim() + ":", user22[1].Trim());
 
       var user23 = configurations[28].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user23[0].Trim() + ":", user23[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user23[0].Trim() + ":", user23[1].Trim());
 
       var user24 = configurations[29].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user24[0].Trim() + ":", user24[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user24[0].Trim() + ":", user24[1].Trim());
 
       var user25 = configurations[30].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user25[0].Trim() + ":", user25[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user25[0].Trim() + ":", user25[1].Trim());
 
       var user26 = configurations[31].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user26[0].Trim() + ":", user26[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user26[0].Trim() + ":", user26[1].Trim());
 
       var user27 = configurations[32].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user27[0].Trim() + ":", user27[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user27[0].Trim() + ":", user27[1].Trim());
 
       var user28 = configurations[33].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user28[0].Trim() + ":", user28[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user28[0].Trim() + ":", user28[1].Trim());
 
       var user29 = configurations[34].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user29[0].Trim() + ":", user29[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user29[0].Trim() + ":", user29[1].Trim());
 
       var user30 = configurations[35].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(user30[0].Trim() + ":", user30[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(user30[0].Trim() + ":", user30[1].Trim());
 
       var dualMode = configurations[36].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(dualMode[0].Trim() + ":", dualMode[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(dualMode[0].Trim() + ":", dualMode[1].Trim());
 
       var lockIsEngaged = configurations[37].Split(':');
-      _combiB30Settings.AuditSettings.AddSettingsConfigruation(lockIsEngaged[0].Trim() + ":", lockIsEngaged[1].Trim());
+      _combiB30Settings.AuditSettings.AddSettingsConfiguration(lockIsEngaged[0].Trim() + ":", lockIsEngaged[1].Trim());
       }
       else
       {
-        _combiB30Settings.AuditSettings.AddSettingsConfigruation("Error :", "Import data");
+        _combiB30Settings.AuditSettings.AddSettingsConfiguration("Error :", "Import data");
       }
     }
             
