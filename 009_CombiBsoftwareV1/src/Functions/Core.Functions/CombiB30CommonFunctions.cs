@@ -38,7 +38,7 @@ namespace Core.Functions
                 {
                     result.HasError = false;
                     result.Message = "Successful";
-                    result.PayLoad = ((GetVersionNumberTask)tasksDto.Tasks[0]).ResultValue;
+                    result.PayLoad = getVersionNumberTask.ResultValue;
                 }
                 else
                 {

@@ -321,11 +321,11 @@ namespace Core.Functions
       var encryptor = new RijndaelManaged();
 
       var key = byteEncoder.GetBytes((_p.ToString(CultureInfo.InvariantCulture)).Substring(0, 16));
-      var b = byteEncoder.GetBytes(_i);
+      var iv = byteEncoder.GetBytes(_i);
       
       try
       {
-        var cryStream = new CryptoStream(fsIn, encryptor.CreateDecryptor(key, b), CryptoStreamMode.Read);
+        var cryStream = new CryptoStream(fsIn, encryptor.CreateDecryptor(key, iv), CryptoStreamMode.Read);
 
         var txtReader = new XmlTextReader(cryStream);
         txtReader.XmlResolver = null;
@@ -389,11 +389,11 @@ namespace Core.Functions
       var encryptor = new RijndaelManaged();
 
       var key = byteEncoder.GetBytes((_p.ToString(CultureInfo.InvariantCulture)).Substring(0, 16));
-      var b = byteEncoder.GetBytes(_i);
+      var iv = byteEncoder.GetBytes(_i);
 
       try
       {
-        var cryStream = new CryptoStream(fsIn, encryptor.CreateDecryptor(key, b), CryptoStreamMode.Read);
+        var cryStream = new CryptoStream(fsIn, encryptor.CreateDecryptor(key, iv), CryptoStreamMode.Read);
         var serializer = new XmlSerializer(_combiB30Settings.GetType());
         var combisafeSettings = (ICombiB30Settings)serializer.Deserialize(cryStream);
         _combiB30Settings.CurrentSystemDateTime = combisafeSettings.CurrentSystemDateTime;
@@ -559,8 +559,8 @@ namespace Core.Functions
         if (loadLockState.TaskResult == Result.Ok)
         {
           result.HasError = false;
-          result.Message = ((GetLockStateTask)(tasksDto.Tasks[0])).ResultValue.ToString();
-          _applicationSettings.LockState = ((GetLockStateTask) (tasksDto.Tasks[0])).ResultValue;
+          result.Message = loadLockState.ResultValue.ToString();
+          _applicationSettings.LockState = loadLockState.ResultValue;
         }
         else if (loadLockState.TaskResult != Result.Cancelled) 
         {
@@ -626,10 +626,10 @@ namespace Core.Functions
         tasksDto.WaitingTask.Wait(new TimeSpan(0, 0, 5));
         if (getFactoryStateTask.TaskResult == Result.Ok)
         {
-          taskResult.PayLoad = ((GetFactoryStateTask)(tasksDto.Tasks[0])).ResultValue;
+          taskResult.PayLoad = getFactoryStateTask.ResultValue;
 
-          if (((GetFactoryStateTask)(tasksDto.Tasks[0])).ResultValue == "FF" || 
-            ((GetFactoryStateTask)(tasksDto.Tasks[0])).ResultValue == "1A")
+          if (getFactoryStateTask.ResultValue == "FF" || 
+            getFactoryStateTask.ResultValue == "1A")
           {
             taskResult.HasError = false;
             taskResult.Message = "Get factory mode successful!";
@@ -793,12 +793,12 @@ namespace Core.Functions
 
     private void ExportAuditToXml(string filePath)
     {
-      using (var fsEncrypt = System.IO.File.Open(filePath, FileMode.Create))
+      using (var fileStream = System.IO.File.Open(filePath, FileMode.Create))
       {
-        using (var encoder = new StreamWriter(fsEncrypt))
+        using (var writer = new StreamWriter(fileStream))
         {
           var doc = SerializeAuditEntries();
-          doc.Save(encoder);
+          doc.Save(writer);
         }
       }
     }
@@ -1273,7 +1273,7 @@ namespace Core.Functions
 
         if (getDelayWindow.TaskResult == Result.Ok)
         {
-          var readDelayWindow = ((GetTimeDelayAndConfirmationWindow)(tasksDto.Tasks[0])).ResultValue;
+          var readDelayWindow = getDelayWindow.ResultValue;
           
           result.HasError = false;
           result.Message = "Get time delay and confirmation window successful!";
@@ -1316,7 +1316,7 @@ namespace Core.Functions
             {
               try
               {
-                var result = ((GetAuditEntryTask)loadDto.Tasks[0]).ResultValue;
+                var result = getAuditEntryTask.ResultValue;
                 userId = int.Parse(Encoding.ASCII.GetString(result.GetRange(0, 2).ToArray()));
                 var hour = int.Parse(Encoding.ASCII.GetString(result.GetRange(2, 2).ToArray()));
                 var minute = int.Parse(Encoding.ASCII.GetString(result.GetRange(4, 2).ToArray()));
@@ -1484,14 +1484,14 @@ namespace Core.Functions
         || (userCodeState == UserCodeState.Disabled && _combiB30Settings.UserCodeSettings.Where(userCode => userCode.UserId == userId).FirstOrDefault().State == UserCodeState.Delete)))
       {
         IConnection connection = _connections.CurrentConnection;
-        var getUserCodeState = new SetUserCodeStateTask(userId);
+        var setUserCodeState = new SetUserCodeStateTask(userId);
 
         var tasksDto = new CombiBTasksDto(cancellationToken);
-        tasksDto.Add(getUserCodeState);
+        tasksDto.Add(setUserCodeState);
         ((IExecutionConnection)connection).Add(tasksDto);
         tasksDto.WaitingTask.Wait(new TimeSpan(0, 0, 1));
 
-        if (getUserCodeState.TaskResult == Result.Ok)
+        if (setUserCodeState.TaskResult == Result.Ok)
         {
           
         }
@@ -1555,7 +1555,7 @@ namespace Core.Functions
         {
           taskResult.HasError = false;
 
-          if (getExternalInput.ResultValue == 70)
+          if (getExternalInput.ResultValue == (byte)ExternalInputType.Exit)
           {
             taskResult.PayLoad = ExternalInputType.Exit; //Error history 0x46 returned from lock
           }
@@ -1614,7 +1614,7 @@ namespace Core.Functions
         tasksDto.WaitingTask.Wait(new TimeSpan(0, 0, 1));
         if (tasksDto.Result == Result.Ok)
         {
-          var dualMode = ((GetDualModeTask)(tasksDto.Tasks[0])).ResultValue;
+          var dualMode = getDualMode.ResultValue;
 
           taskResult.HasError = false;
           taskResult.PayLoad = dualMode;
@@ -1643,7 +1643,7 @@ namespace Core.Functions
         tasksDto.WaitingTask.Wait(new TimeSpan(0, 0, 1));
         if (tasksDto.Result == Result.Ok)
         {
-          var authorization = ((GetAuthorizationTask)(tasksDto.Tasks[0])).ResultValue;
+          var authorization = getAuthorization.ResultValue;
 
           taskResult.HasError = false;
           taskResult.PayLoad = authorization;
@@ -1673,7 +1673,7 @@ namespace Core.Functions
 
         if (tasksDto.Result == Result.Ok)
         {
-          string lockDate = ((GetLockDateTimeTask)(tasksDto.Tasks[0])).ResultValue;
+          string lockDate = getSystemDateTime.ResultValue;
 
           if (lockDate != null)
           {
@@ -1714,7 +1714,6 @@ namespace Core.Functions
 
         if (tasksDto.Result == Result.Ok)
         {
-          var setLockDateTimeStatus = ((SetLockDateTimeTask)(tasksDto.Tasks[0])).ResultValue;
         }
       }
     }
@@ -1733,7 +1732,6 @@ namespace Core.Functions
 
         if (tasksDto.Result == Result.Ok)
         {
-          var dualMode = ((SetDualModeTask)(tasksDto.Tasks[0])).ResultValue;
         }
       }
     }
@@ -1752,7 +1750,6 @@ namespace Core.Functions
 
         if (tasksDto.Result == Result.Ok)
         {
-          var resultOk = ((SetAuthorizationTask)(tasksDto.Tasks[0])).ResultValue;
         }
       }
     }
@@ -1793,7 +1790,7 @@ namespace Core.Functions
         if (getWsaNumberTask.TaskResult == Result.Ok)
         {
           result = true;
-          _combiB30Settings.AuditSettings.WsaNumber = ((GetWsaNumberTask)(tasksDto.Tasks[0])).ResultValue;
+          _combiB30Settings.AuditSettings.WsaNumber = getWsaNumberTask.ResultValue;
         }
       }
       return result;
@@ -1813,7 +1810,7 @@ namespace Core.Functions
 
         if (getProductionYearTask.TaskResult == Result.Ok)
         {
-          _combiB30Settings.AuditSettings.ProductionYear = ((GetProductionYearTask)(tasksDto.Tasks[0])).ResultValue;
+          _combiB30Settings.AuditSettings.ProductionYear = getProductionYearTask.ResultValue;
         }
       }
     }
@@ -1832,7 +1829,7 @@ namespace Core.Functions
 
         if (getBgrNumberTask.TaskResult == Result.Ok)
         {
-          _combiB30Settings.AuditSettings.BgrNumber = ((GetBgrNumberTask)(tasksDto.Tasks[0])).ResultValue;
+          _combiB30Settings.AuditSettings.BgrNumber = getBgrNumberTask.ResultValue;
         }
       }
     }
@@ -1851,7 +1848,7 @@ namespace Core.Functions
 
         if (getProductionCalendarWeekTask.TaskResult == Result.Ok)
         {
-          _combiB30Settings.AuditSettings.ProductionCalendarWeek = ((GetProductionCalendarWeekTask)(tasksDto.Tasks[0])).ResultValue;
+          _combiB30Settings.AuditSettings.ProductionCalendarWeek = getProductionCalendarWeekTask.ResultValue;
         }
       }
     }
@@ -1870,7 +1867,7 @@ namespace Core.Functions
 
         if (getSoftwareIdTask.TaskResult == Result.Ok)
         {
-          _combiB30Settings.AuditSettings.SoftwareId = ((GetSoftwareIdTask)(tasksDto.Tasks[0])).ResultValue;
+          _combiB30Settings.AuditSettings.SoftwareId = getSoftwareIdTask.ResultValue;
         }
       }
     }

@@ -32,7 +32,7 @@ namespace Core.Functions
 
         public void LoadAnalyzeFactorySettings(ProgressChangedEventHandler progressChangedEventHandler)
         {
-            var cancelationToken = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
 
             var counter = 7;
 
@@ -43,7 +43,7 @@ namespace Core.Functions
 
             _combiB30FactorySettings.AnalyzeFactorySettings.ClearSettings();
 
-            var deviceTaskResult = GetFactoryState(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+            var deviceTaskResult = GetFactoryState(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
             if (deviceTaskResult.HasError)
             {
@@ -52,37 +52,37 @@ namespace Core.Functions
             {
                 _combiB30FactorySettings.AnalyzeFactorySettings.FactoryState = (string)deviceTaskResult.PayLoad;
 
-                var wsaNumberTaskResult = GetWsaNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var wsaNumberTaskResult = GetWsaNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.WsaNumber = (string)wsaNumberTaskResult.PayLoad;
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter, null));
 
-                var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.BgrNumber = (int)(bgrNumberTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 2, null));
 
-                var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.VersionNumber = (long)(versionNumberTaskResult.PayLoad ?? 0L);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 3, null));
 
-                var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.ProductionCalendarWeek = (int)(productionCalendarWeekTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 4, null));
 
-                var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.ProductionYear = (int)(productionYearTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 5, null));
 
-                var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.SoftwareId = (int)(softwareIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 6, null));
 
-                var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancelationToken.Token);
+                var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.AnalyzeFactorySettings.Device, cancellationTokenSource.Token);
 
                 _combiB30FactorySettings.AnalyzeFactorySettings.VerifierId = (int)(verifierIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 7, null));
@@ -91,13 +91,13 @@ namespace Core.Functions
 
         public void LoadFactorySettings(ProgressChangedEventHandler progressChangedEventHandler)
         {
-            var cancelationToken = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
 
             var counter = 7;
 
             _combiB30FactorySettings.ClearSettings();
 
-            var deviceTaskResult = GetFactoryState(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var deviceTaskResult = GetFactoryState(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
 
             if (deviceTaskResult.HasError)
             {
@@ -106,31 +106,31 @@ namespace Core.Functions
             {
                 _combiB30FactorySettings.FactoryState = (string)deviceTaskResult.PayLoad;
 
-                var wsaNumberTaskResult = GetWsaNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var wsaNumberTaskResult = GetWsaNumber(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.WsaNumber = (string)wsaNumberTaskResult.PayLoad;
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter, null));
 
-                var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.BgrNumberStart = (int)(bgrNumberTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 2, null));
 
-                var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.VersionNumber = (long)(versionNumberTaskResult.PayLoad ?? 0L);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 3, null));
 
-                var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.ProductionCalendarWeek = (productionCalendarWeekTaskResult.PayLoad ?? 0).ToString();
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 4, null));
 
-                var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.ProductionYear = (int)(productionYearTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 5, null));
 
-                var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.SoftwareId = (int)(softwareIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 6, null));
 
-                var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.Device, cancelationToken.Token);
+                var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
                 _combiB30FactorySettings.VerifierId = (int)(verifierIdTaskResult.PayLoad ?? 0);
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 7, null));
             }
@@ -138,7 +138,7 @@ namespace Core.Functions
 
         public ITaskResult SaveSettings(ProgressChangedEventHandler progressChangedEventHandler)
         {
-            CancellationTokenSource cancelationToken = new CancellationTokenSource();
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
             var counter = 15;
 
@@ -147,52 +147,52 @@ namespace Core.Functions
                 counter = 14;
             }
 
-            SetWsaNumber(cancelationToken.Token);  // Write wsa number
+            SetWsaNumber(cancellationTokenSource.Token);  // Write wsa number
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter, null));
 
-            SetBgrNumber(cancelationToken.Token);  // Write bgr number
+            SetBgrNumber(cancellationTokenSource.Token);  // Write bgr number
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 2, null));
 
-            SetVersionNumber(cancelationToken.Token); // Write version number
+            SetVersionNumber(cancellationTokenSource.Token); // Write version number
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 3, null));
 
-            SetProductionCalendarWeek(cancelationToken.Token); // Write production calendar week
+            SetProductionCalendarWeek(cancellationTokenSource.Token); // Write production calendar week
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 4, null));
 
-            SetProductionYear(cancelationToken.Token); // WriteProduction year
+            SetProductionYear(cancellationTokenSource.Token); // WriteProduction year
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 5, null));
 
-            SetSoftwareId(cancelationToken.Token); // Write software Id
+            SetSoftwareId(cancellationTokenSource.Token); // Write software Id
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 6, null));
 
-            SetVerifierId(cancelationToken.Token); // Write verifier Id
+            SetVerifierId(cancellationTokenSource.Token); // Write verifier Id
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 7, null));
 
             if (_combiB30FactorySettings.Device == DeviceType.CB70)
             {
-                SetInhibitionFactor(cancelationToken.Token);  // Write the inhibition factor
+                SetInhibitionFactor(cancellationTokenSource.Token);  // Write the inhibition factor
                 progressChangedEventHandler(this, new ProgressChangedEventArgs(100, null));
             }
 
-            var wsaNumberTaskResult = GetWsaNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var wsaNumberTaskResult = GetWsaNumber(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 8, null));
 
-            var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var bgrNumberTaskResult = GetBgrNumber(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 9, null));
 
-            var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var versionNumberTaskResult = _combiB30CommonFunctions.GetVersionNumber(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 10, null));
 
-            var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var productionCalendarWeekTaskResult = GetProductionCalendarWeek(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 11, null));
 
-            var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var productionYearTaskResult = GetProductionYear(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 12, null));
 
-            var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var softwareIdTaskResult = GetSoftwareId(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 13, null));
 
-            var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.Device, cancelationToken.Token);
+            var verifierIdTaskResult = GetVerifierId(_combiB30FactorySettings.Device, cancellationTokenSource.Token);
             progressChangedEventHandler(this, new ProgressChangedEventArgs(100 / counter * 14, null));
 
             var results = new System.Collections.Generic.List<bool>();
@@ -219,7 +219,7 @@ namespace Core.Functions
                 return taskResult;
             }
 
-            var exitResult = ExitFactoryModeInternal(cancelationToken.Token);
+            var exitResult = ExitFactoryModeInternal(cancellationTokenSource.Token);
 
             //Save settings into file
             if (!exitResult.HasError)
@@ -294,7 +294,7 @@ namespace Core.Functions
 
                 if (getLockState.TaskResult == Connection.CombiBTaskInterfaces.Result.Successful)
                 {
-                    _combiB30FactorySettings.LockState = TranslationManager.Translate(((GetLockStateTask)combiBTasksDto.Tasks[0]).ResultValue.ToString());
+                    _combiB30FactorySettings.LockState = TranslationManager.Translate(getLockState.ResultValue.ToString());
                 }
             }
         }
@@ -319,11 +319,11 @@ namespace Core.Functions
 
                 if (getFactoryStateTask.TaskResult == Connection.CombiBTaskInterfaces.Result.Successful)
                 {
-                    if (((GetFactoryStateTask)combiBTasksDto.Tasks[0]).ResultValue != null)
+                    if (getFactoryStateTask.ResultValue != null)
                     {
-                        taskResult.PayLoad = ((GetFactoryStateTask)combiBTasksDto.Tasks[0]).ResultValue;
+                        taskResult.PayLoad = getFactoryStateTask.ResultValue;
 
-                        if (((GetFactoryStateTask)combiBTasksDto.Tasks[0]).ResultValue == "FF" || ((GetFactoryStateTask)combiBTasksDto.Tasks[0]).ResultValue == "1A")
+                        if (getFactoryStateTask.ResultValue == "FF" || getFactoryStateTask.ResultValue == "1A")
                         {
                             taskResult.HasError = false;
                             taskResult.Message = "Get factory mode successful!";
@@ -354,8 +354,8 @@ namespace Core.Functions
 
         public ITaskResult ExitFactoryMode()
         {
-            CancellationTokenSource cancelationToken = new CancellationTokenSource();
-            var exitResult = ExitFactoryModeInternal(cancelationToken.Token);
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+            var exitResult = ExitFactoryModeInternal(cancellationTokenSource.Token);
 
             //Save settings into file
             if (!exitResult.HasError)
@@ -497,7 +497,7 @@ namespace Core.Functions
                 {
                     taskResult.HasError = false;
                     taskResult.Message = "Successful";
-                    taskResult.PayLoad = ((GetVerifierIdTask)combiBTasksDto.Tasks[0]).ResultValue;
+                    taskResult.PayLoad = getVerifierIdTask.ResultValue;
                 }
             }
             return taskResult;
@@ -540,7 +540,7 @@ namespace Core.Functions
                 {
                     taskResult.HasError = false;
                     taskResult.Message = "Successful";
-                    taskResult.PayLoad = ((GetSoftwareIdTask)combiBTasksDto.Tasks[0]).ResultValue;
+                    taskResult.PayLoad = getSoftwareIdTask.ResultValue;
                 }
             }
             return taskResult;
@@ -583,7 +583,7 @@ namespace Core.Functions
                 {
                     taskResult.HasError = false;
                     taskResult.Message = "Successful";
-                    taskResult.PayLoad = ((GetProductionYearTask)combiBTasksDto.Tasks[0]).ResultValue;
+                    taskResult.PayLoad = getProductionYearTask.ResultValue;
                 }
             }
             return taskResult;
@@ -626,7 +626,7 @@ namespace Core.Functions
                 {
                     taskResult.HasError = false;
                     taskResult.Message = "Successful";
-                    taskResult.PayLoad = ((GetProductionCalendarWeekTask)combiBTasksDto.Tasks[0]).ResultValue;
+                    taskResult.PayLoad = getProductionCalendarWeekTask.ResultValue;
                 }
                 else
                 {
@@ -694,7 +694,7 @@ namespace Core.Functions
                 {
                     taskResult.HasError = false;
                     taskResult.Message = "Successful";
-                    taskResult.PayLoad = ((GetBgrNumberTask)combiBTasksDto.Tasks[0]).ResultValue;
+                    taskResult.PayLoad = getBgrNumberTask.ResultValue;
                 }
             }
             return taskResult;
@@ -738,7 +738,7 @@ namespace Core.Functions
                 {
                     taskResult.HasError = false;
                     taskResult.Message = "Successful";
-                    taskResult.PayLoad = ((GetWsaNumberTask)combiBTasksDto.Tasks[0]).ResultValue.ToString("D7");
+                    taskResult.PayLoad = getWsaNumberTask.ResultValue.ToString("D7");
                 }
                 else
                 {
