@@ -83,7 +83,7 @@ namespace Module.CB30Standard.ViewModels
             ApplicationSettings = _combiBApiService.CombiBApi.ApplicationSettings;
 
             LoadAuditEntriesCommand = new DelegateCommand<object>(ExecuteLoadAuditEntriesCommand, CanExecuteLoadAuditEntriesCommand);
-            CancelLoadAuditEntriesCommand = new DelegateCommand<object>(ExecuteCancelLoadAudiDtEntriesCommand, CanExecuteCancelLoadAudiDtEntriesCommand);
+            CancelLoadAuditEntriesCommand = new DelegateCommand<object>(ExecuteCancelLoadAuditEntriesCommand, CanExecuteCancelLoadAuditEntriesCommand);
             ImportAuditCommand = new DelegateCommand<object>(ExecuteImportAuditCommand, CanExecuteImportAuditCommand); 
             ExportAuditCommand = new DelegateCommand<object>(ExecuteExportAuditCommand, CanExecuteExportAuditCommand);
 
@@ -97,8 +97,8 @@ namespace Module.CB30Standard.ViewModels
         private void OnLanguageChanged()
         {
             RaisePropertyChanged(() => ViewName);
-            CancellationTokenSource tokenSource2 = new CancellationTokenSource();
-            _combiBApiService.CombiBApi.CombiB30Functions.LoadAuditHeader(tokenSource2.Token);
+            CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+            _combiBApiService.CombiBApi.CombiB30Functions.LoadAuditHeader(cancellationTokenSource.Token);
         }
 
         public void LoadCommands()
@@ -166,7 +166,7 @@ namespace Module.CB30Standard.ViewModels
         }
 
 
-        private bool CanExecuteCancelLoadAudiDtEntriesCommand(object arg)
+        private bool CanExecuteCancelLoadAuditEntriesCommand(object arg)
         {
             return _isAuditLoadingRunning;
         }
@@ -176,7 +176,7 @@ namespace Module.CB30Standard.ViewModels
             return _isAuditLoadingRunning == false && _combiBApiService.CombiBApi.ApplicationSettings.IsLockAvailable;
         }
 
-        private void ExecuteCancelLoadAudiDtEntriesCommand(object obj)
+        private void ExecuteCancelLoadAuditEntriesCommand(object obj)
         {
             _auditCancellationTokenSource.Cancel();
             _isAuditLoadingRunning = false;
@@ -206,16 +206,16 @@ namespace Module.CB30Standard.ViewModels
                             CancelLoadAuditEntriesCommand.RaiseCanExecuteChanged();
                             Task.Factory.StartNew(() =>
                             {
-                                var task1 = Task.Factory.StartNew(
+                                var loadTask = Task.Factory.StartNew(
                                     () =>
                                     {
-                                        _combiBApiService.CombiBApi.LoadAuditEntries(LoadAuditEntiresProgressChanged,
+                                        _combiBApiService.CombiBApi.LoadAuditEntries(LoadAuditEntriesProgressChanged,
                                                                                      _auditCancellationTokenSource.
                                                                                          Token);
                                     });
                                 try
                                 {
-                                    task1.Wait();
+                                    loadTask.Wait();
                                 }
                                 catch (AggregateException ex)
                                 {
@@ -252,7 +252,7 @@ namespace Module.CB30Standard.ViewModels
             StopWatch = StopWatch.AddSeconds(1);
         }
 
-        private void LoadAuditEntiresProgressChanged(object sender, ProgressChangedEventArgs e)
+        private void LoadAuditEntriesProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
